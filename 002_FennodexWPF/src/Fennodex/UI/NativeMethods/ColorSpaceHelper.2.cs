@@ -12,31 +12,13 @@ namespace Fennodex.UI.NativeMethods
 
         public TransferCharacteristics Transfer { get; set; }
 
-        public ColorMatrixCoefficients Matrix { get; set; }
+        public ColorSpaceMatrix Matrix { get; set; }
 
-        public VideoRange Range { get; set; }
+        public ColorSpaceRange Range { get; set; }
     }
 
-    public static class ColorSpaceHelper
+    public static partial class ColorSpaceHelper
     {
-        /// <summary>
-        /// Maps primaries to a display name. Any value without a case here, including values added
-        /// to the enum later, yields "Unknown".
-        /// </summary>
-        public static string GetColorSpacePrimeriesName(ColorSpacePrimaries primaries)
-        {
-            switch (primaries)
-            {
-                case ColorSpacePrimaries.BT2020: return "Rec. 2020";
-                case ColorSpacePrimaries.BT709: return "Rec. 709";
-                case ColorSpacePrimaries.SMPTEST431: return "DCI-P3";
-                case ColorSpacePrimaries.SMPTEST432: return "P3-D65";
-                case ColorSpacePrimaries.SMPTEST428: return "CIE XYZ";
-            }
-
-            return "Unknown";
-        }
-
         public static string GetColorSpaceTransferName(TransferCharacteristics transfer)
         {
             switch (transfer)

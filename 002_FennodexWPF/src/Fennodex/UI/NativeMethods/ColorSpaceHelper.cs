@@ -3,7 +3,7 @@ namespace Fennodex.UI.NativeMethods
     /*
      * Helper functions to do enum --> string.
      */
-    public static class ColorSpaceHelper
+    public static partial class ColorSpaceHelper
     {
         /// <summary>
         /// Any value without a case here, including values added to the enum later, returns

@@ -8,7 +8,7 @@ namespace Fennodex.UI.NativeMethods
     /// Managed wrapper over the native settings store. Values are addressed by string keys, and
     /// each call reports success as a bool.
     /// </summary>
-    public static class Configuration
+    public static partial class Configuration
     {
         /// <summary>
         /// These key strings name persisted settings. Changing one makes existing stored values
@@ -113,7 +113,7 @@ namespace Fennodex.UI.NativeMethods
                 Configuration_SetPropertyString(DEVICE_TRACKING_ID_KEY, trackingId);
             }
 
-            var app = Application.Current as Fennodex.App;
+            var app = Application.Current as Fennodex.UI.App;
             // TempHostServer, when set, overrides the stored HostServer for this call only. It is
             // not persisted.
             var hostName = app.TempHostServer ?? GetPropertyString("HostServer", "app.streamhost.example");
@@ -617,7 +617,7 @@ namespace Fennodex.UI.NativeMethods
             /// every other value uses "NativeStream.URL". For example, URL's path key is
             /// "NativeStream.URL.Path".
             /// </summary>
-            private string NativeStreamPrefixConfigKey { get => SelectionType == LiveRoomInterface.FileSelectionType.File ? "NativeStream.File" : "NativeStream.URL"; }
+            private string NativeStreamPrefixConfigKey { get => SelectionType == LiveRoomInterface.FileSelectionType.LocalFile ? "NativeStream.File" : "NativeStream.URL"; }
 
             public string NativeStreamFilePathConfigKey { get => NativeStreamPrefixConfigKey + ".Path"; }
             public string NativeStreamFileQualityConfigKey { get => NativeStreamPrefixConfigKey + ".Quality"; }
@@ -738,7 +738,7 @@ namespace Fennodex.UI.NativeMethods
             /// Device uses the "NativeStream.Device" prefix and every other selection type uses
             /// "NativeStream.Elgato". For example, the Elgato fps key is "NativeStream.Elgato.Fps".
             /// </summary>
-            private string NativeStreamPrefixConfigKey { get => SelectionType == LiveRoomInterface.DeviceSelectionType.Device ? "NativeStream.Device" : "NativeStream.Elgato"; }
+            private string NativeStreamPrefixConfigKey { get => SelectionType == LiveRoomInterface.DeviceSelectionType.AnyDevice ? "NativeStream.Device" : "NativeStream.Elgato"; }
 
             public string NativeStreamDeviceCameraNameConfigKey { get => NativeStreamPrefixConfigKey + ".CameraName"; }
             public string NativeStreamDeviceMicNameConfigKey { get => NativeStreamPrefixConfigKey + ".MicName"; }

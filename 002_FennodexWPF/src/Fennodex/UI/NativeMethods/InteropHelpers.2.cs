@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace Fennodex.UI.NativeMethods
 {
-    public static class InteropHelpers
+    public static partial class InteropHelpers
     {
         [DllImport("FennodexGUI.dll", EntryPoint = "LiveRoom_DeviceListGetSize")]
         public static extern int LiveRoom_DeviceListGetSize(IntPtr list);

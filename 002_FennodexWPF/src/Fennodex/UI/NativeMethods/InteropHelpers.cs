@@ -10,7 +10,7 @@ namespace Fennodex.UI.NativeMethods
     /// Each Convert method takes ownership of the native handle. It copies the contents, then
     /// destroys the handle, so a handle must be converted once only and not used afterwards.
     /// </summary>
-    public static class InteropHelpers
+    public static partial class InteropHelpers
     {
         /// <summary>
         /// Field order, the fixed-size name and the one-byte bools must match the native struct

@@ -7,7 +7,7 @@ namespace Fennodex.UI.NativeMethods
     /// No CharSet is given, so string parameters go out as ANSI text. Bools without MarshalAs go as
     /// 4-byte values. Each signature must match its native export exactly.
     /// </summary>
-    public static class LiveRoomInterface
+    public static partial class LiveRoomInterface
     {
         /*
          * GUI methods
@@ -45,32 +45,6 @@ namespace Fennodex.UI.NativeMethods
         /// </summary>
         [DllImport("FennodexGUI.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern bool LiveRoom_StartInteractive(IntPtr WindowData, string roomHash, NativeUICallbacks callbacks, StreamRoomMode mode, [MarshalAs(UnmanagedType.U1)] bool skipLobby = false);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoViewSetVideoEnabled(int videoViewId, bool enabled);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoRoomSetVideoEnabled(bool enabled);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern bool LiveRoom_VideoRoomGetVideoEnabled();
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoRoomSetMicEnabled(bool enabled);
-
-        /// <summary>
-        /// Returns a one-byte bool, not a 4-byte BOOL.
-        /// </summary>
-        [DllImport("FennodexGUI.dll")]
-        [return: MarshalAs(UnmanagedType.U1)]
-        public static extern bool LiveRoom_VideoRoomGetMicEnabled();
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern int LiveRoom_VideoViewInit(IntPtr nativeWindow, bool scaleToFit);
-
-        [DllImport("FennodexGUI.dll")]
-        [return: MarshalAs(UnmanagedType.U1)]
-        public static extern bool LiveRoom_VideoRoomAudioDeviceUpdate([MarshalAs(UnmanagedType.U1)] bool renegociation);
 
         [DllImport("FennodexGUI.dll")]
         public static extern int LiveRoom_GetDeviceCaptureCameraIndex(string streamID);
@@ -123,34 +97,7 @@ namespace Fennodex.UI.NativeMethods
         );
 
         [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoViewStopCurrentCapture(int videoViewId);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoRoomKick(string streamId);
-
-        [DllImport("FennodexGUI.dll")]
         public static extern void LiveRoom_VideoRoomUpdateRoom(string roomName, bool isPublic);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern IntPtr LiveRoom_VideoRoomGetNativeVideoView();
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern IntPtr LiveRoom_VideoViewGetNativeView(int viewId);
-
-        /// <summary>
-        /// The delegates in events must stay referenced while native code may still call them.
-        /// </summary>
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_BindUICallbacks(NativeUIEventsWrapper events);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoRoomSetStreamsVolume(double vol);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoRoomSetParticipantsVolume(double vol);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoRoomSetShowSidebarNotification(bool enabled);
 
         [DllImport("FennodexGUI.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void LiveRoom_OpenRecordingsURL(string roomId);
@@ -176,9 +123,6 @@ namespace Fennodex.UI.NativeMethods
         public static extern void LiveRoom_StartStreamDeviceCapture(DeviceSelectionType selectionType, int videoCaptureId, int audioCaptureId, double targetFrameRate, int minBitrate, int maxBitrate, StreamPixelFormat pixelFormat, VideoColorCodePoints colorSpacePrimitives, StreamVideoQuality quality, StreamAudioChannelLayout audioChannelLayout);
 
         [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoRoomUntoggleOptionsButton(bool closePanel);
-
-        [DllImport("FennodexGUI.dll")]
         [return: MarshalAs(UnmanagedType.U1)]
         public static extern bool LiveRoom_StreamCanExportNextFrame();
 
@@ -196,25 +140,7 @@ namespace Fennodex.UI.NativeMethods
         public static extern void LiveRoom_StopStreamMetadataObserver(string streamID);
 
         [DllImport("FennodexGUI.dll")]
-        public static extern ColorMatrixCoefficients LiveRoom_ColorSpaceGetYUVMatrixForPrimaries(ColorSpacePrimaries primaries);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern VideoColorCodePoints LiveRoom_ColorSpaceGetFromPredefinedColorSpace(PredefinedColorSpace predefinedColorSpace);
-
-        /// <summary>
-        /// The handle from Load goes to Play and then to Destroy, and is not used after Destroy.
-        /// </summary>
-        [DllImport("FennodexGUI.dll")]
-        public static extern IntPtr LiveRoom_AudioResource_Load(string name);
-
-        [DllImport("FennodexGUI.dll")]
         public static extern int LiveRoom_AudioResource_Play(IntPtr file, string deviceIndex);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_AudioResource_Destroy(IntPtr file);
-
-        [DllImport("FennodexGUI.dll")]
-        public static extern void LiveRoom_VideoViewQuit(int videoViewId);
 
         [DllImport("FennodexGUI.dll")]
         public static extern int LiveRoom_GetCurrentSpeakerIndex();
@@ -258,21 +184,8 @@ namespace Fennodex.UI.NativeMethods
          */
 
         public delegate void NativeUICallback();
-        public delegate void SdlToggleCallback([MarshalAs(UnmanagedType.U1)] bool on);
-        public delegate void AudioMixerCallback([MarshalAs(UnmanagedType.U1)] bool on, [MarshalAs(UnmanagedType.U1)] bool hasEBSStream);
-        public delegate void NativeStreamCallback(StreamType nativeStreamType);
-        public delegate void ParticipantMutedCallback();
-        public delegate void AllParticipantsMutedCallback();
-        public delegate void OnStartedRecordingCallback(long startTime);
-        public delegate void KickedFromRoomCallback();
-        /// <summary>
-        /// streamId and name arrive as raw pointers, not strings, so the handler must read them
-        /// itself.
-        /// </summary>
-        public delegate void KickFromRoomCallback(IntPtr streamId, IntPtr name);
         public delegate void AudioDeviceChangeCallback(int change);
         public delegate void DeviceMetadataUpdatedCallbackInterop(DeviceMetadata metadata);
-        public delegate void AudioMeterStatusCallback(float value);
 
         /*
          * Helpers
@@ -336,54 +249,6 @@ namespace Fennodex.UI.NativeMethods
             Recording = 3
         }
 
-        public enum DeviceSelectionType
-        {
-            AnyDevice = 0,
-            MainStream = 1,
-            Elgato = 2
-        }
-
-        /// <summary>
-        /// Only Participant has an explicit value and the rest count up from it. Inserting or
-        /// reordering members changes the numbers NativeStreamCallback delivers. The StringValue
-        /// text is separate from the member name, as Device shows.
-        /// </summary>
-        public enum StreamType
-        {
-            [StringValue("Participant")]
-            Participant = 0,
-            [StringValue("Content")]
-            Content,
-            [StringValue("Apple TV")]
-            AppleTV,
-            [StringValue("DAM")]
-            DAM,
-            [StringValue("DeckLink")]
-            DeckLink,
-            [StringValue("SDI")]
-            Device,
-            [StringValue("Dummy")]
-            Dummy,
-            [StringValue("EBS")]
-            EBS,
-            [StringValue("EDI")]
-            EDI,
-            [StringValue("Elgato")]
-            Elgato,
-            [StringValue("File")]
-            File,
-            [StringValue("NDI")]
-            NDI,
-            [StringValue("Recording Agent")]
-            RecordingAgent,
-            [StringValue("Remote App")]
-            RemoteApp,
-            [StringValue("Screenshare")]
-            Screenshare,
-            [StringValue("URL")]
-            URL,
-        }
-
         /// <summary>
         /// Each value is the frame height in the member name and goes to native code as is, so the
         /// numbers are not indexes.
@@ -430,41 +295,6 @@ namespace Fennodex.UI.NativeMethods
          */
 
         [StructLayout(LayoutKind.Sequential)]
-        public struct NativeUICallbacks
-        {
-            /// <summary>
-            /// With sequential layout these go to native code as function pointers in this order.
-            /// Adding, removing or moving a field shifts every later slot the native side reads. A
-            /// field left null goes as a null pointer.
-            /// </summary>
-            public NativeUICallback exit;
-            public SdlToggleCallback sidebar;
-            public AudioMixerCallback audioMixer;
-            public SdlToggleCallback fullscreen;
-            public NativeUICallback requestSupport;
-            public NativeUICallback roomAccess;
-            public NativeUICallback roomSettings;
-            public NativeUICallback appleTVLogin;
-            public NativeUICallback recordingStopped;
-            public OnStartedRecordingCallback recordingStartedCallback;
-            public NativeStreamCallback nativeStream;
-            public KickFromRoomCallback kickFromRoom;
-            public NativeUICallback roomInfoUpdated;
-            public NativeUICallback roomInfoError;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        public struct NativeUIEventsWrapper
-        {
-            /// <summary>
-            /// Follows the same ordering rule as NativeUICallbacks.
-            /// </summary>
-            public KickedFromRoomCallback onKickedFromRoomCallback;
-            public ParticipantMutedCallback onMutedCallback;
-            public AllParticipantsMutedCallback onAllParticipantsMutedCallback;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
         public struct DeviceMetadata
         {
             /// <summary>
@@ -474,7 +304,7 @@ namespace Fennodex.UI.NativeMethods
             public UInt32 width;
             public UInt32 height;
             public double frameRate;
-            public ColorMatrixCoefficients lumaChromaMatrix;
+            public ColorSpaceMatrix lumaChromaMatrix;
             public StreamPixelFormat pixelFormat;
         }
     };

@@ -14,7 +14,7 @@ namespace Fennodex.UI.NativeMethods
     /// here, use the platform default. That default is stdcall on 32-bit Windows and makes no
     /// difference on 64-bit.
     /// </summary>
-    public static class LiveRoomInterface
+    public static partial class LiveRoomInterface
     {
         /// <summary>
         /// As a const, this value is compiled into every caller that reads it. It is also the

@@ -12,7 +12,7 @@ namespace Fennodex.UI.NativeMethods
     /// response pointer. The wrapper reads every property from native memory on demand, and its
     /// finalizer releases that memory.
     /// </summary>
-    public static class RESTApi
+    public static partial class RESTApi
     {
         /// <summary>
         /// Hostname and port both cross as BSTR strings. The explicit BStr marshalling, not
