@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Fennodex.UI;
 using static Fennodex.UI.NativeMethods.SDL;
+using static Fennodex.UI.NativeMethods.LiveRoomInterface;
 using Fennodex.WPF.Controls;
 
 namespace Fennodex.WPF.LiveRoom
@@ -288,7 +289,7 @@ namespace Fennodex.WPF.LiveRoom
         private static void CompositionTarget_Rendering(object sender, EventArgs e)
         {
             // this manual refresh is necessary because WPF limits rendering rate to 60 fps
-            SDLInterface_RefreshThumbnailsWindow();
+            LiveRoom_RefreshThumbnailsWindow();
         }
 
         #region WindowEvents
@@ -373,7 +374,7 @@ namespace Fennodex.WPF.LiveRoom
             // Restarting here makes any hide still pending from an earlier leave see less than
             // DelayTime elapsed, so it does nothing.
             stopwatch.Restart();
-            SDLInterface_SetDetachedBordersVisibility(true);
+            LiveRoom_SetDetachedBordersVisibility(true);
             if (isScrollbarVisible && Toolbar.Visibility == Visibility.Hidden)
             {
                 UpdateScrollbarStatus(true);
@@ -401,7 +402,7 @@ namespace Fennodex.WPF.LiveRoom
                     // an earlier leave could hide chrome shortly after a later one.
                     if (!this.IsMouseOver && (stopwatch.ElapsedMilliseconds >= DelayTime))
                     {
-                        SDLInterface_SetDetachedBordersVisibility(false);
+                        LiveRoom_SetDetachedBordersVisibility(false);
                         if (isScrollbarVisible && Toolbar.Visibility == Visibility.Visible)
                         {
                             // forceShrink passes −12, taking back the padding added on enter.
@@ -427,7 +428,7 @@ namespace Fennodex.WPF.LiveRoom
             {
                 // The renderer is updated only on an actual change. The selection flags below are
                 // reset on every click so a repeated click cannot deselect the current layout.
-                SDLinterface_ThumbnailsWindowUpdateLayout(ThumbnailsLayout.Horizontal);
+                LiveRoom_ThumbnailsWindowUpdateLayout(ThumbnailsLayout.Horizontal);
                 currentThumbnailsLayout = ThumbnailsLayout.Horizontal;
                 ResizeButton.Visibility = Visibility.Collapsed;
             }
@@ -441,7 +442,7 @@ namespace Fennodex.WPF.LiveRoom
         {
             if (currentThumbnailsLayout != ThumbnailsLayout.Grid)
             {
-                SDLinterface_ThumbnailsWindowUpdateLayout(ThumbnailsLayout.Grid);
+                LiveRoom_ThumbnailsWindowUpdateLayout(ThumbnailsLayout.Grid);
                 currentThumbnailsLayout = ThumbnailsLayout.Grid;
                 ResizeButton.Visibility = Visibility.Visible;
             }
@@ -455,7 +456,7 @@ namespace Fennodex.WPF.LiveRoom
         {
             if (currentThumbnailsLayout != ThumbnailsLayout.Vertical)
             {
-                SDLinterface_ThumbnailsWindowUpdateLayout(ThumbnailsLayout.Vertical);
+                LiveRoom_ThumbnailsWindowUpdateLayout(ThumbnailsLayout.Vertical);
                 currentThumbnailsLayout = ThumbnailsLayout.Vertical;
                 ResizeButton.Visibility = Visibility.Collapsed;
             }
@@ -503,7 +504,7 @@ namespace Fennodex.WPF.LiveRoom
         private void ThumbnailsWindow_OnUnloaded(object sender, RoutedEventArgs e)
         {
             // Unloading the window also tears down the native thumbnails renderer.
-            SDLInterface_QuitThumbnailsWindow();
+            LiveRoom_QuitThumbnailsWindow();
         }
 
         private void ResizeButton_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -589,7 +590,7 @@ namespace Fennodex.WPF.LiveRoom
             Size controlHostPixelSize = Fennodex.UI.App.GetElementPixelSize(ControlHostContainer);
             int w = (int) controlHostPixelSize.Width;
             int h = (int) controlHostPixelSize.Height;
-            SDLinterface_ThumbnailsWindowResize(w, h);
+            LiveRoom_ThumbnailsWindowResize(w, h);
         }
 
         public void UpdateThumbnailsLength(int totalThumbnailsLength)

@@ -158,7 +158,7 @@ namespace Fennodex.WPF.PreRoom
                 WebRTC_SetSpeaker(config.SpeakerIndex);
 
                 DeviceQualityPreset.GetCameraPropertiesFromQualityPreset(config.CameraQualityPreset, out int width, out int height, out int fps);
-                WebRTC_SetLocalCameraProperties(width, height, fps);
+                LiveRoom_SetLocalCameraProperties(width, height, fps);
 
                 var micIndex = config.MicIndex;
                 // The level meter listens on the index WebRTC reports as actually in use, which

@@ -142,10 +142,6 @@ namespace Fennodex.UI.NativeMethods {
 
 		#endregion
 
-		#region Callback
-
-		#endregion
-
 		#region Asynchronous RESTApi
 
 		public static Task<LoginResponse> GuestLogin(string email, string displayName) {
@@ -244,10 +240,6 @@ namespace Fennodex.UI.NativeMethods {
 
 		#endregion
 
-		#region Class implementations
-
-		#endregion
-
 		#region Room access by hash implementation
 
 		/// <summary>
@@ -321,14 +313,6 @@ namespace Fennodex.UI.NativeMethods {
 				get => BackendAPI_RoomAccessResponseGetRoomDisplayName(_response);
 			}
 		}
-
-		#endregion
-
-		#region Room session verification
-
-		#endregion
-
-		#region Special Invite
 
 		#endregion
 
