@@ -82,8 +82,8 @@ namespace Fennodex.UI.NativeMethods
         public static extern int WebRTC_GetSpeakerIndex();
 
         /// <summary>
-        /// For the three setters, -1 selects no device, -2 the default device and -3 the default
-        /// communications device (Configuration.DeviceConfiguration).
+        /// -1 selects no device. For WebRTC_SetMic and WebRTC_SetSpeaker, -2 selects the default
+        /// device and -3 the default communications device (Configuration.DeviceConfiguration).
         /// </summary>
         [DllImport("Fennodex.WebRTC.dll")]
         public static extern void WebRTC_SetVideoCapture(int index);
