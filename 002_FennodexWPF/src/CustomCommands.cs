@@ -73,7 +73,7 @@ namespace Fennodex.WPF
         /// element. CanExecute and Execute are evaluated separately, so handler state can change in
         /// between.
         /// </summary>
-        public static void TryExecute(this RoutedUICommand command, object parameter, IInputElement target = null)
+        public static void TryExecute(this RoutedUICommand command, object parameter = null, IInputElement target = null)
         {
             if (!command.CanExecute(parameter, target)) return;
 
