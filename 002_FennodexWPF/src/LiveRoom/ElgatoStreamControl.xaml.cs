@@ -64,7 +64,7 @@ namespace Fennodex.WPF.LiveRoom
             popup.MainGrid.Children.Insert(0, selector);
             popup.Title = "Stream Elgato (beta)";
             popup.Width = 800;
-            popup.Owner = App.Current.MainWindow;
+            popup.Owner = Fennodex.UI.App.Current.MainWindow;
             popup.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             popup.ResizeMode = ResizeMode.NoResize;
             popup.SizeToContent = SizeToContent.Height;

@@ -72,7 +72,7 @@ namespace Fennodex.WPF.Recordings
         {
             if (!initialized)
             {
-                var size = App.GetElementPixelSize(ControlHostElement);
+                var size = Fennodex.UI.App.GetElementPixelSize(ControlHostElement);
 
                 host = new Controls.ControlHost(size.Width, size.Height);
                 ControlHostElement.Child = host;
