@@ -97,7 +97,7 @@ namespace Fennodex.WPF.Account
             }
             else
             {
-                DisplayNameError = SettingsResources.DisplayNameEmpty;
+                DisplayNameError = Login.LoginResources.DisplayNameEmpty;
                 returnValue = false;
             }
 

@@ -61,7 +61,7 @@ namespace Fennodex.WPF.AppleTV
                 // Only the first error is shown, even if the list holds several.
                 var errorData = Fennodex.UI.NativeMethods.GraphQL.GraphQLClient_GraphQLErrorAt(error, 0);
                 // The message is read before the list is freed below.
-                var message = Fennodex.UI.NativeMethods.GraphQL.CStringToString(errorData.message);
+                var message = Fennodex.UI.NativeMethods.GraphQL.CStringToString(errorData.message, false);
                 ToastPopup.Error(message);
             }
             else

@@ -1,5 +1,3 @@
-using Fennodex.WPF.Properties;
-using Fennodex.WPF.Utils;
 using System.Windows;
 using System.Windows.Controls;
 

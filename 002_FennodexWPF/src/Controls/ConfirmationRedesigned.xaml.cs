@@ -1,4 +1,3 @@
-using Fennodex.WPF.Extensions;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using Fennodex.WPF.Extensions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -1,5 +1,4 @@
 using Fennodex.WPF.Modals;
-using Fennodex.WPF.Utilities;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

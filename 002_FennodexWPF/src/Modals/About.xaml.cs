@@ -180,7 +180,7 @@ namespace Fennodex.WPF.Modals
                 // If either key is missing, its list is null and the List constructor throws into
                 // the catch below, so Features may already be replaced while BugFixes keeps its
                 // old value.
-                ReleaseNotes deserializedNotes = JsonSerializer.Deserialize<ReleaseNotes>(notes, null);
+                ReleaseNotes deserializedNotes = JsonSerializer.Deserialize<ReleaseNotes>(notes);
                 if (deserializedNotes != null)
                 {
                     ((AboutBoxContext)DataContext).Features = new List<string>(deserializedNotes.features);

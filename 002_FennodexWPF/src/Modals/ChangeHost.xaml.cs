@@ -32,7 +32,7 @@ namespace Fennodex.WPF.Modals
             // Out parameters cannot be captured by lambdas, so the choice is kept in this local
             // and copied out after the dialog closes.
             bool localTempHostChange = false;
-            var popup = new PopupWindow(maximizeable: false);
+            var popup = new PopupWindow(false);
             var message = new ChangeHost(newHost)
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,

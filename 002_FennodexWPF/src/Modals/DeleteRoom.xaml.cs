@@ -28,7 +28,7 @@ namespace Fennodex.WPF.Modals
         {
             bool retval = false;
 
-            var popup = new PopupWindow(maximizeable: false);
+            var popup = new PopupWindow(false);
             var message = new DeleteRoom(roomName)
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,

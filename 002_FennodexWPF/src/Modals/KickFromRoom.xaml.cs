@@ -25,7 +25,7 @@ namespace Fennodex.WPF.Modals
             // InitializeComponent. XAML bindings pick them up through dependency property
             // notification.
             var control = new KickFromRoom() { DisplayName = name, ParticipantId = participantId };
-            var popup = new PopupWindow(maximizeable: false)
+            var popup = new PopupWindow(false)
             {
                 Title = "Remove from room",
                 Width = 665,
