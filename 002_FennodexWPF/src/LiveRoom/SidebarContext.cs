@@ -1,7 +1,6 @@
 using Fennodex.WPF.Chat;
 using Fennodex.WPF.Dashboard;
 using Fennodex.WPF.Notes;
-using Fennodex.WPF.StreamController;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
