@@ -164,7 +164,7 @@ namespace Fennodex.WPF.Modals
 
         /// <summary>
         /// The lowercase property names match the JSON keys, because the serializer is called with
-        /// null options and so matches property names case-sensitively.
+        /// default options and so matches property names case-sensitively.
         /// </summary>
         public class ReleaseNotes
         {
