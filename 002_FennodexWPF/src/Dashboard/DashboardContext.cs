@@ -92,7 +92,7 @@ namespace Fennodex.WPF.Dashboard
                 VersionInfo = "Version " + File.ReadAllText("desktop-current-version.txt");
                 Logger.Info("Using Fennodex desktop client version " + version);
 
-                roomInfo.UserName = GraphQL.CStringToStringUni(GraphQL.GraphQLClient_GetDisplayName());
+                roomInfo.UserName = GraphQL.CStringToStringUni(GraphQL.GraphQLClient_GetDisplayName(), true);
                 roomInfo.CanCreateRoom = canCreateRoom;
                 roomInfo.RoomCredits = roomCredits;
 

@@ -45,7 +45,7 @@ namespace Fennodex.WPF.LiveRoom
 		
 		public static void ShowPopup()
 		{
-			var page = new PopupWindow(allowClose: false);
+			var page = new PopupWindow(false);
 			var panel = new HDRTonemappingSettings();
 			panel.HorizontalAlignment = HorizontalAlignment.Stretch;
 			panel.VerticalAlignment = VerticalAlignment.Stretch;

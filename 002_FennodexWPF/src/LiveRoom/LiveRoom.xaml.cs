@@ -618,7 +618,7 @@ namespace Fennodex.WPF.LiveRoom
         /// </summary>
         private void OnStartedRecordingCallback(long startTime)
         {
-            var profile = GraphQL.CStringToStringUni(GraphQL.GraphQLClient_GetProfileId());
+            var profile = GraphQL.CStringToStringUni(GraphQL.GraphQLClient_GetProfileId(), true);
             if (Configuration.Configuration_GetPropertyBoolean("Recordings.Show.Notification." + profile, out bool show)
                 && show == false)
             {
@@ -648,7 +648,7 @@ namespace Fennodex.WPF.LiveRoom
             {
                 if (hasIssues)
                 {
-                    ToastPopup.Warning("Video playback is slow due to low CPU resources", hideOnHover: false, timeoutSeconds: 6);
+                    ToastPopup.Warning("Video playback is slow due to low CPU resources", seconds: 6);
                 }
             }));
         }
@@ -668,7 +668,7 @@ namespace Fennodex.WPF.LiveRoom
                 }
                 else
                 {
-                    ToastPopup.Error("Server connection issue, attempting to reconnect automatically...", timeoutSeconds: 3);
+                    ToastPopup.Error("Server connection issue, attempting to reconnect automatically...", seconds: 3);
                 }
             }));
         }
@@ -894,7 +894,7 @@ namespace Fennodex.WPF.LiveRoom
         {
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
             {
-                ToastPopup.Error("The room admin muted you", timeoutSeconds: 3);
+                ToastPopup.Error("The room admin muted you", seconds: 3);
             }));
         }
 
@@ -902,7 +902,7 @@ namespace Fennodex.WPF.LiveRoom
         {
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
             {
-                ToastPopup.Success("Room muted", timeoutSeconds: 3);
+                ToastPopup.Success("Room muted", seconds: 3);
             }));
         }
 
@@ -989,8 +989,8 @@ namespace Fennodex.WPF.LiveRoom
 
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
             {
-                var deviceCodeid = GraphQL.CStringToString(deviceCodeId);
-                var dn = GraphQL.CStringToString(deviceName);
+                var deviceCodeid = GraphQL.CStringToString(deviceCodeId, true);
+                var dn = GraphQL.CStringToString(deviceName, true);
                 var room = ((LiveroomContext)DataContext).Room;
                 AppleTVRequestAccess.Show(deviceCodeid, dn);
             }));

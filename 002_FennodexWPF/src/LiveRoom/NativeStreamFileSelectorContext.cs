@@ -125,7 +125,7 @@ namespace Fennodex.WPF.LiveRoom
                 {
                     // Invoke is synchronous, so UI-bound state is written on the dispatcher thread
                     // even when the metadata is read on another thread.
-                    dispatcher.Invoke(() => ToastPopup.Error("It looks like there's something wrong with the selected media. Please check it and try again.", showClose: true, hideAfterSeconds: 3));
+                    dispatcher.Invoke(() => ToastPopup.Error("It looks like there's something wrong with the selected media. Please check it and try again.", closeable: true, seconds: 3));
                 }
 
                 return false;

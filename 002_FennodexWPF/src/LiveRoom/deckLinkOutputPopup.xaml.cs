@@ -52,7 +52,7 @@ namespace Fennodex.WPF.LiveRoom
 
 		public static void ShowPopup(string targetStreamId)
 		{
-			var page = new PopupWindow(allowClose: false);
+			var page = new PopupWindow(false);
 			var panel = new DeckLinkOutputPopup(targetStreamId);
 			page.MainGrid.Children.Insert(0, panel);
 			page.Title = "Output to DeckLink";

@@ -59,7 +59,7 @@ namespace Fennodex.WPF.PreRoom
 
         public static DeviceSelector ShowPopup(DeviceContext context)
         {
-            var popup = new Controls.PopupWindow(addSaveButton: false);
+            var popup = new Controls.PopupWindow(false);
             var selector = new DeviceSelector();
             // Must run before UpdateComboBoxes and before any user change, so that Reset has the
             // starting indexes to restore.

@@ -30,15 +30,15 @@ namespace Fennodex.WPF.Recordings
         /// </summary>
         public ManagedSessionData(GraphQL.SessionData data)
         {
-            Id = GraphQL.CStringToString(data.id);
-            RecordingId = GraphQL.CStringToString(data.recordingId);
-            DisplayName = GraphQL.CStringToString(data.displayName);
-            StartedAt = GraphQL.CStringToString(data.startedAt);
-            StoppedAt = GraphQL.CStringToString(data.stoppedAt);
-            CreatedAt = GraphQL.CStringToString(data.createdAt);
+            Id = GraphQL.CStringToString(data.id, false);
+            RecordingId = GraphQL.CStringToString(data.recordingId, false);
+            DisplayName = GraphQL.CStringToString(data.displayName, false);
+            StartedAt = GraphQL.CStringToString(data.startedAt, false);
+            StoppedAt = GraphQL.CStringToString(data.stoppedAt, false);
+            CreatedAt = GraphQL.CStringToString(data.createdAt, false);
             // The copied string is not what decides whether a session counts as deleted.
             // RecordingsDataContext checks the raw deletedAt pointer instead.
-            DeletedAt = GraphQL.CStringToString(data.deletedAt);
+            DeletedAt = GraphQL.CStringToString(data.deletedAt, false);
             IsMenuOpened = false;
         }
 
