@@ -598,7 +598,7 @@ namespace Fennodex.WPF
 
 						// This awaits on the UI thread, so the shown view may change before the
 						// result arrives.
-						RESTApi.FullStatusResponse restResponse = await RESTApi.SSOLogin(connInfo.TrackingID);
+						RESTApi.SSOLoginResponse restResponse = await RESTApi.SSOLogin(connInfo.TrackingID);
 
 						if (restResponse.Status == RESTApi.StatusCode.Success)
 						{

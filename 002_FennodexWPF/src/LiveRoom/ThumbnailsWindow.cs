@@ -14,9 +14,9 @@ using Fennodex.WPF.Controls;
 namespace Fennodex.WPF.LiveRoom
 {
     public class VideoQuality {
-        public ScreenshareQuality Value;
+        public ScreenshareResolution Value;
         public string Message;
-        public VideoQuality(ScreenshareQuality value, string message)
+        public VideoQuality(ScreenshareResolution value, string message)
         {
             Value = value;
             Message = message;

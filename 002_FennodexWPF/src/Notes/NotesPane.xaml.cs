@@ -228,7 +228,7 @@ namespace Fennodex.WPF.Notes
             Thread t = new Thread(() => {
                 try
                 {
-                    string content = GraphQLClient.CStringToString(GraphQLClient.GraphQLClient_ExportNoteMessages(roomHash, condition.FileType, condition.StartTime, true, condition.EndTime, true), true);
+                    string content = GraphQL.CStringToString(GraphQL.GraphQLClient_ExportNoteMessages(roomHash, condition.FileType, condition.StartTime, true, condition.EndTime, true), true);
                     string fileExt = "";
                     string filter = "";
 

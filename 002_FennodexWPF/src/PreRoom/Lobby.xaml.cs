@@ -38,7 +38,7 @@ namespace Fennodex.WPF.PreRoom
         /// Kept in a field so the delegate passed to WebRTC_RegisterOnAudioDeviceChange stays
         /// reachable for as long as it is registered.
         /// </summary>
-        private AudioDeviceChangeCallback audioDeviceChangeCallback;
+        private Fennodex.UI.NativeMethods.WebRTC.AudioDeviceChangeCallback audioDeviceChangeCallback;
 
         private Task<FeaturesResponse> featuresTask;
         private Task<RoomAuthorizationResponse> roomAuthTask;
