@@ -1,8 +1,6 @@
-using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Threading;
 
 namespace Fennodex.WPF.Controls
 {
@@ -21,11 +19,6 @@ namespace Fennodex.WPF.Controls
 
         public static readonly DependencyProperty ButtonIconSourceProperty =
             DependencyProperty.Register(nameof(ButtonIconSource), typeof(string), typeof(AdornedTextInput));
-
-        /// <summary>
-        /// How long a hint from ShowPopup stays up, as for IconButton.
-        /// </summary>
-        private static double PopupDisplaySeconds = 1.5;
 
         public AdornedTextInput()
         {
@@ -51,24 +44,11 @@ namespace Fennodex.WPF.Controls
         }
 
         /// <summary>
-        /// Shows a short hint under the icon. Ignored while one is showing or when the message
-        /// is empty.
+        /// Shows a short hint under the icon, as IconButton does.
         /// </summary>
         public void ShowPopup(string message)
         {
-            if (!ButtonPopup.IsOpen && !string.IsNullOrEmpty(message))
-            {
-                PopupText.Text = message;
-                ButtonPopup.IsOpen = true;
-                var time = new DispatcherTimer();
-                time.Interval = TimeSpan.FromSeconds(PopupDisplaySeconds);
-                time.Tick += (a, b) =>
-                {
-                    ButtonPopup.IsOpen = false;
-                    time.Stop();
-                };
-                time.Start();
-            }
+            RightIcon.ShowPopup(message);
         }
     }
 }
