@@ -35,7 +35,7 @@ namespace Fennodex.UI
                 tempHostServer = value;
                 GraphQL.GraphQLClient_End();
                 RESTApi.Quit();
-                InitNativeClients();
+                InitNativeClients(Configuration.GetConnectionInfo());
             }
         }
 
@@ -73,8 +73,9 @@ namespace Fennodex.UI
                 Dispatcher.BeginInvoke(new Action(() => ArgumentsReceived?.Invoke(this, args)));
             instanceHandler.ListenForArgumentsFromSuccessiveInstances();
 
-            InitNativeClients();
-            CSD.Diagnostics_Init(Configuration.GetConnectionInfo().HostName);
+            Configuration.ConnectionInfo connectionInfo = Configuration.GetConnectionInfo();
+            InitNativeClients(connectionInfo);
+            CSD.Diagnostics_Init(connectionInfo.HostName);
             CSD.Diagnostics_AppLaunched();
 
             base.OnStartup(e);
@@ -92,9 +93,8 @@ namespace Fennodex.UI
             base.OnExit(e);
         }
 
-        private void InitNativeClients()
+        private void InitNativeClients(Configuration.ConnectionInfo connectionInfo)
         {
-            Configuration.ConnectionInfo connectionInfo = Configuration.GetConnectionInfo();
             GraphQL.GraphQLClient_Init(connectionInfo.HostName, connectionInfo.HostPort);
             RESTApi.Init(connectionInfo.HostName, connectionInfo.HostPort);
         }
