@@ -24,6 +24,8 @@ namespace Fennodex.WPF.Dashboard
         RoomModes mode;
         RESTApi.FeaturesResponse features;
         bool canJoinRoom;
+        bool isYourRoom;
+        bool canRecord;
 
         bool skipLobby = false;
 
@@ -239,6 +241,31 @@ namespace Fennodex.WPF.Dashboard
             set => features = value;
         }
 
+        public bool IsYourRoom
+        {
+            get => isYourRoom;
+            set
+            {
+                isYourRoom = value;
+                OnPropertyChanged("IsYourRoom");
+            }
+        }
+
+        public bool CanRecord
+        {
+            get => canRecord;
+            set
+            {
+                canRecord = value;
+                OnPropertyChanged("CanRecord");
+            }
+        }
+
+        /// <summary>
+        /// Set once the user has passed this room's MFA code, so the lobby and recordings don't ask again.
+        /// </summary>
+        public bool UserVerifiedRoomMFA { get; set; }
+
         public Uri BackgroundImageSource { get; private set; }
 
         /// <summary>
@@ -279,6 +306,32 @@ namespace Fennodex.WPF.Dashboard
             {
                 features = response.featuresResponse,
             };
+        }
+
+        /// <summary>
+        /// Builds a Room from a native room view (join sequence or room view query) and frees the view.
+        /// </summary>
+        public static Room RoomFromPtr(IntPtr roomData)
+        {
+            bool isYourRoom = GraphQL.GraphQLClient_RoomDataGetIsYourRoom(roomData);
+            Room room = new Room(
+                GraphQL.CStringToStringUni(GraphQL.GraphQLClient_RoomDataGetRoomName(roomData), false),
+                GraphQL.CStringToString(GraphQL.GraphQLClient_RoomDataGetRoomHash(roomData), false),
+                GraphQL.CStringToString(GraphQL.GraphQLClient_RoomDataGetRoomId(roomData), false),
+                GraphQL.CStringToString(GraphQL.GraphQLClient_RoomDataGetCreatorId(roomData), false),
+                GraphQL.CStringToStringUni(GraphQL.GraphQLClient_RoomDataGetOwnerName(roomData), false),
+                GraphQL.CStringToString(GraphQL.GraphQLClient_RoomDataGetOrganizationId(roomData), false),
+                GraphQL.GraphQLClient_RoomDataGetParticipantCount(roomData),
+                GraphQL.GraphQLClient_RoomDataGetIsPublic(roomData),
+                GraphQL.GraphQLClient_RoomDataGetCanInvite(roomData),
+                isYourRoom,
+                isYourRoom)
+            {
+                IsYourRoom = isYourRoom,
+                CanRecord = GraphQL.GraphQLClient_RoomDataGetCanRecord(roomData),
+            };
+            GraphQL.GraphQLClient_RoomDataDealloc(roomData);
+            return room;
         }
 
         private void OnPropertyChanged(string name)

@@ -75,6 +75,7 @@ namespace Fennodex.UI.NativeMethods
         extern public static int GraphQLClient_RoomDataGetParticipantCount(IntPtr instance);
 
         [DllImport("Fennodex.GraphQLClient.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
         extern public static bool GraphQLClient_RoomDataGetIsPublic(IntPtr instance);
 
         [DllImport("Fennodex.GraphQLClient.dll")]
