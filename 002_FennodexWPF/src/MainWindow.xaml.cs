@@ -16,7 +16,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using Fennodex.WPF.Controls;
 using System.Diagnostics;
-using Fennodex.WPF.Setup;
 using Fennodex.UI.NativeMethods;
 using static Fennodex.UI.NativeMethods.GraphQL;
 using static Fennodex.UI.NativeMethods.RESTApi;
@@ -26,16 +25,12 @@ using Fennodex.WPF.Transitions;
 using System.IO;
 using static Fennodex.UI.NativeMethods.SDL;
 using static Fennodex.UI.NativeMethods.Configuration;
-using Fennodex.WPF.Security;
-using Fennodex.WPF.Rooms;
-using Fennodex.WPF.Audio;
 using Microsoft.Win32;
 using System.Windows.Media.Animation;
-using System.Windows.Threading;
-using System.Windows.Input;
-using Fennodex.WPF.Dashboard;
-using Microsoft.Win32;
+using System.Windows.Media;
 using System.Runtime;
+using NativeMethods = Fennodex.UI.NativeMethods;
+using Room = Fennodex.WPF.Dashboard.Room;
 
 
 namespace Fennodex.WPF
@@ -82,6 +77,9 @@ namespace Fennodex.WPF
 			Title = "Fennodex " + System.IO.File.ReadAllText("desktop-current-version.txt");
 		}
 
+		/// <summary>
+		/// Set when the window is loaded and on each DPI change; the recordings view passes it to the native view.
+		/// </summary>
 		public DpiScale DpiScale { get; set; }
 
 		private void OnMinimizeButtonClick(object sender, RoutedEventArgs e)
@@ -499,6 +497,7 @@ namespace Fennodex.WPF
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
 			LaunchUpdater();
+			DpiScale = VisualTreeHelper.GetDpi(this);
 
 			// Handle Login Persistence
 			if (IsLoggedIn())
