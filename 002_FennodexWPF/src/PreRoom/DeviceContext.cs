@@ -556,17 +556,18 @@ namespace Fennodex.WPF.PreRoom
         }
 
         /// <summary>
-        /// An index whose fetcher reports NotFound is saved as an empty string.
+        /// An index whose fetcher reports NotFound is saved as an empty string. The Default and
+        /// Communications rows are saved by their role names, which Load maps back to -2 and -3.
         /// </summary>
         public void SavePreferences() {
             string cameraGuid = FetchString(CameraIndex, 
                 WebRTC.WebRTC_GetVideoCapture);
 
-            string microphoneGuid = FetchString(MicrophoneIndex, 
-                WebRTC.WebRTC_GetMic);
+            string microphoneGuid = FetchAudioDeviceID(MicrophoneIndex, 
+                WebRTC.WebRTC_GetMicWithGUID);
 
-            string speakerGuid = FetchString(SpeakerIndex, 
-                WebRTC.WebRTC_GetSpeaker);
+            string speakerGuid = FetchAudioDeviceID(SpeakerIndex, 
+                WebRTC.WebRTC_GetSpeakerWithGUID);
 
             Fennodex.UI.NativeMethods.Configuration.DeviceConfiguration.Save(cameraGuid, microphoneGuid, speakerGuid, 
                 CurrentQualityPreset, PushToTalkKeyName);

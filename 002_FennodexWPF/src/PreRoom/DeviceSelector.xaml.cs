@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using Fennodex.UI.Components;
 using Fennodex.UI.NativeMethods;
 
 namespace Fennodex.WPF.PreRoom

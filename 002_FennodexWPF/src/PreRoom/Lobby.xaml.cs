@@ -1,4 +1,4 @@
-using Fennodex.UI.NativeMethods.Configuration;
+using static Fennodex.UI.NativeMethods.Configuration;
 using Fennodex.WPF.Dashboard;
 using System;
 using System.ComponentModel;
@@ -12,6 +12,7 @@ using static Fennodex.UI.NativeMethods.GraphQL;
 using static Fennodex.UI.NativeMethods.LiveRoomInterface;
 using static Fennodex.UI.NativeMethods.RESTApi;
 using static Fennodex.UI.NativeMethods.WebRTC;
+using Room = Fennodex.WPF.Dashboard.Room;
 
 namespace Fennodex.WPF.PreRoom
 {
@@ -114,9 +115,11 @@ namespace Fennodex.WPF.PreRoom
                     var oldMode = room.Mode;
                     var roomPtr = GraphQLClient_JoinRoomSequence(id, hash);
                     var newRoom = Room.RoomFromPtr(roomPtr);
-                    // Carries the Mode already set on the current room over to the freshly joined
-                    // room, so the join result does not replace it.
+                    // Carries the Mode already set on the current room, and a room MFA the user
+                    // already passed, over to the freshly joined room, so the join result does not
+                    // replace them.
                     newRoom.Mode = oldMode;
+                    newRoom.UserVerifiedRoomMFA = room.UserVerifiedRoomMFA;
                     room = newRoom;
                 }
             };
@@ -252,7 +255,7 @@ namespace Fennodex.WPF.PreRoom
                 videoManager.RefreshVideo();
             };
             popup.Room = lobbyContext.Room;
-            popup.Mode.SelectedItem = RoomModeToStringConverter.ModeNames[lobbyContext.Room.Mode];
+            popup.Mode.SelectedItem = lobbyContext.Room.Mode;
             popup.Mode.Visibility = Visibility.Visible;
             popup.UpdateDevices();
         }

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Fennodex.UI;
+using NativeMethods = Fennodex.UI.NativeMethods;
 
 namespace Fennodex.WPF.Recordings
 {

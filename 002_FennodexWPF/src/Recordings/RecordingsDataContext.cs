@@ -61,8 +61,8 @@ namespace Fennodex.WPF.Recordings
 
         public ManagedSessionData[] Sessions { get => sessions; set { sessions = value; OnPropertyChanged("Sessions"); } }
         public string RoomId { get => roomId; set { roomId = value; OnPropertyChanged("RoomId"); } }
-        public bool SidebarOpen { get => sidebarOpen; set { sidebarOpen = value; OnPropertyChanged("sidebarOpen");  } }
-        public bool SelectedRecording { get => selectedRecording; set { selectedRecording = value; OnPropertyChanged("selectedRecording"); } }
+        public bool SidebarOpen { get => sidebarOpen; set { sidebarOpen = value; OnPropertyChanged("SidebarOpen");  } }
+        public bool SelectedRecording { get => selectedRecording; set { selectedRecording = value; OnPropertyChanged("SelectedRecording"); } }
         /// <summary>
         /// ChatsOpened and RecordingsListOpened are always opposites. Setting either one updates
         /// both and notifies for both.

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Fennodex.UI;
+using NativeMethods = Fennodex.UI.NativeMethods;
 
 namespace Fennodex.WPF.Recordings
 {
@@ -112,9 +113,13 @@ namespace Fennodex.WPF.Recordings
             }
         }
 
+        /// <summary>
+        /// Called by native code, off the UI thread, when the playback connection changes state.
+        /// The codes are the native side's own; they are logged.
+        /// </summary>
         private void OnRecordingConnectionStatus(int status)
         {
-
+            NativeMethods.Logger.Info("Recording connection status: {0}", status);
         }
 
         private void Resize()
