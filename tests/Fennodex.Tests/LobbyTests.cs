@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using Fennodex.WPF.Recordings;
+using Xunit;
+
+namespace Fennodex.Tests
+{
+  /// <summary>
+  /// The recordings screen's state rules, on the data context alone (its design-time constructor
+  /// starts no native query). The lobby's and device settings' contexts call the native core as
+  /// they are built, and the converters need WPF, so neither runs here.
+  /// </summary>
+  public class LobbyTests
+  {
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ChatsAndRecordingListAreNeverOpenTogether(bool openChats)
+    {
+      var context = new RecordingsDataContext();
+
+      context.ChatsOpened = openChats;
+      Assert.Equal(!openChats, context.RecordingsListOpened);
+
+      context.RecordingsListOpened = openChats;
+      Assert.Equal(!openChats, context.ChatsOpened);
+    }
+
+    [Fact]
+    public void SidebarAndSelectionChangesCarryTheirPropertyNames()
+    {
+      var context = new RecordingsDataContext();
+      var names = new List<string>();
+      context.PropertyChanged += (sender, e) => names.Add(e.PropertyName);
+
+      context.SidebarOpen = false;
+      context.SelectedRecording = true;
+
+      Assert.Equal(new[] { nameof(RecordingsDataContext.SidebarOpen), nameof(RecordingsDataContext.SelectedRecording) }, names);
+    }
+  }
+}
