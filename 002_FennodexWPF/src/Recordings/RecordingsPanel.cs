@@ -114,7 +114,7 @@ namespace Fennodex.WPF.Recordings
         }
 
         /// <summary>
-        /// Called by native code, off the UI thread, when the playback connection changes state.
+        /// Called by native code, possibly off the UI thread, when the playback connection changes state.
         /// The codes are the native side's own; they are logged.
         /// </summary>
         private void OnRecordingConnectionStatus(int status)
