@@ -22,8 +22,7 @@ namespace Fennodex.WPF.AudioMixer
         /// </summary>
         public AudioMixerContext AudioMixerContext
         {
-            // Null when DataContext is not an AudioMixerContext, and the volume handlers below
-            // then throw, so callers must set it.
+            // Null when DataContext is not an AudioMixerContext.
             get { return this.DataContext as AudioMixerContext; }
             set { this.DataContext = value; }
         }
@@ -35,9 +34,9 @@ namespace Fennodex.WPF.AudioMixer
         /// <param name="e"></param>
         private void ParticipantAudio_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            // The context holds 0 to 100 scale values, and the native call gets a fraction, e.g.
-            // 75 is sent as 0.75.
-            LiveRoomInterface.LiveRoom_VideoRoomSetParticipantsVolume(AudioMixerContext.ParticipantVolume / 100.0);
+            // The slider's new value is sent: the two-way binding updates the context only after
+            // this event. It runs 0 to 100, and the native call gets a fraction, e.g. 75 is 0.75.
+            LiveRoomInterface.LiveRoom_VideoRoomSetParticipantsVolume(e.NewValue / 100.0);
         }
 
         /// <summary>
@@ -48,7 +47,7 @@ namespace Fennodex.WPF.AudioMixer
         private void StreamsAudio_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // Same scaling as the participant volume, e.g. 40 is sent as 0.4.
-            LiveRoomInterface.LiveRoom_VideoRoomSetStreamsVolume(AudioMixerContext.StreamVolume / 100.0);
+            LiveRoomInterface.LiveRoom_VideoRoomSetStreamsVolume(e.NewValue / 100.0);
         }
 
         /// <summary>

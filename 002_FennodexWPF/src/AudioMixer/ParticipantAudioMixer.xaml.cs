@@ -66,7 +66,7 @@ namespace Fennodex.WPF.AudioMixer
             // the call returns.
             var streamId = Marshal.StringToHGlobalAnsi(context.ParticipantStreamId);
             // Converts the slider's 0–100 range to 0.0–1.0, e.g. 75 becomes 0.75.
-            LiveRoomInterface.LiveRoom_VideoRoomSetParticipantVolume(streamId, context.ParticipantVolume / 100d);
+            LiveRoomInterface.LiveRoom_VideoRoomSetParticipantVolume(streamId, e.NewValue / 100d);
             Marshal.FreeHGlobal(streamId);
         }
 

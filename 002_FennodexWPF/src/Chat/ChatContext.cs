@@ -214,7 +214,7 @@ namespace Fennodex.WPF.Chat
                 onSuccess: OnChatLoaded,
                 onFailure: ex =>
                 {
-                    Logger.Error("Error loading notes: {0}", ex);
+                    Logger.Error("Error loading chat messages: {0}", ex);
                 }
             );
         }

@@ -80,7 +80,7 @@ namespace Fennodex.WPF.Chat
             {
                 if (!Keyboard.IsKeyDown(Key.LeftShift) && !Keyboard.IsKeyDown(Key.RightShift))
                 {
-                    CustomCommands.TryExecute(CustomCommands.UpdateChatMessage);
+                    CustomCommands.TryExecute(CustomCommands.UpdateChatMessage, null);
                 }
             }
         }
@@ -136,7 +136,7 @@ namespace Fennodex.WPF.Chat
 
         private void EditMessage_Confirm(object sender, RoutedEventArgs e)
         {
-            CustomCommands.TryExecute(CustomCommands.UpdateChatMessage);
+            CustomCommands.TryExecute(CustomCommands.UpdateChatMessage, null);
         }
 
         private void EditMessage_Cancel(object sender, RoutedEventArgs e)
@@ -209,7 +209,7 @@ namespace Fennodex.WPF.Chat
             {
                 try
                 {
-                    string content = GraphQL.CStringToString(GraphQL.GraphQLClient_ExportChatMessages(roomId, condition.FileType, condition.StartTime, true, condition.EndTime), true);
+                    string content = GraphQL.CStringToString(GraphQL.GraphQLClient_ExportChatMessages(roomId, condition.FileType, condition.StartTime, true, condition.EndTime, true), true);
                     string fileExt = "";
                     string filter = "";
 

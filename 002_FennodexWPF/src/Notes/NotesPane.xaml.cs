@@ -1,5 +1,5 @@
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.GraphQL;
+using static Fennodex.UI.NativeMethods.GraphQL;
 using Fennodex.WPF.Controls;
 using Microsoft.Win32;
 using System;

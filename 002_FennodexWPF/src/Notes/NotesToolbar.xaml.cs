@@ -1,4 +1,4 @@
-using Fennodex.UI.NativeMethods.GraphQL;
+using static Fennodex.UI.NativeMethods.GraphQL;
 using System;
 using System.Windows;
 using System.Windows.Controls;
