@@ -182,6 +182,14 @@ namespace Fennodex.WPF.Chat
             e.CanExecute = RESTApi.HasPermissionForRoom(RESTApi.Permission.RoomChatDelete, ChatContext.RoomId);
         }
 
+        /// <summary>
+        /// Raises ClearAllChats on this pane, so the permission is checked only when clicked.
+        /// </summary>
+        private void ClearAllChats_Click(object sender, RoutedEventArgs e)
+        {
+            CustomCommands.TryExecute(CustomCommands.ClearAllChats, null, this);
+        }
+
         private void ClearAllChats_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             var deleteConfirmed = DeleteAllConfirmation.ShowPopup(ChatContext.RoomName);
