@@ -4,6 +4,23 @@ using System.Windows.Controls;
 
 namespace Fennodex.WPF.Drawings {
     /// <summary>
+    /// The button that opens the colour picker for the primary or secondary colour. Selected
+    /// stays on while its picker is open.
+    /// </summary>
+    public partial class DrawToolColorButton : Button {
+        public static readonly DependencyProperty SelectedProperty = DependencyProperty.Register("Selected", typeof(bool), typeof(DrawToolColorButton));
+
+        public bool Selected {
+            get => (bool)this.GetValue(SelectedProperty);
+            set => this.SetValue(SelectedProperty, value);
+        }
+
+        public DrawToolColorButton() {
+            this.InitializeComponent();
+        }
+    }
+
+    /// <summary>
     /// Holds four byte channels. Each setter raises PropertyChanged for its own name only, even
     /// when the value is unchanged.
     /// </summary>

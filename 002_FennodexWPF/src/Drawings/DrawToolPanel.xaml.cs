@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Fennodex.UI;
+using NativeMethods = Fennodex.UI.NativeMethods;
 using Fennodex.WPF.Controls;
 
 namespace Fennodex.WPF.Drawings
