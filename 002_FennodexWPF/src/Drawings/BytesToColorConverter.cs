@@ -12,18 +12,30 @@ namespace Fennodex.WPF.Drawings
     public class BytesToColorConverter : IValueConverter
     {
         /// <summary>
-        /// Always returns a new adapter, e.g. 0xFFFFA500 gives A=255, R=255, G=165, B=0.
+        /// The adapter last handed out, which the colour picker watches for edits.
+        /// </summary>
+        private ColorAdapter adapter;
+
+        /// <summary>
+        /// E.g. 0xFFFFA500 gives A=255, R=255, G=165, B=0. While the colour equals the last
+        /// adapter's, that adapter is returned again, so the picker keeps watching the instance it
+        /// edits when the binding re-reads the source after writing it.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var color = (uint)value;
-            return new ColorAdapter
+            if (adapter == null || (uint)ConvertBack(adapter, typeof(uint), null, culture) != color)
             {
-                A = (byte)(color >> 24),
-                R = (byte)(color >> 16),
-                G = (byte)(color >> 8),
-                B = (byte)color
-            };
+                adapter = new ColorAdapter
+                {
+                    A = (byte)(color >> 24),
+                    R = (byte)(color >> 16),
+                    G = (byte)(color >> 8),
+                    B = (byte)color
+                };
+            }
+
+            return adapter;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
