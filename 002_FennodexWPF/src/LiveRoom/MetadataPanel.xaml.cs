@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.LiveRoomInterface;
+using static Fennodex.UI.NativeMethods.LiveRoomInterface;
 using Button = System.Windows.Controls.Button;
 using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;

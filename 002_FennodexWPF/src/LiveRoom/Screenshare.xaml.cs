@@ -3,8 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using Fennodex.UI;
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.LiveRoomInterface;
+using static Fennodex.UI.NativeMethods.LiveRoomInterface;
 using Fennodex.WPF.Controls;
+using NativeMethods = Fennodex.UI.NativeMethods;
 
 namespace Fennodex.WPF.LiveRoom
 {
@@ -33,6 +34,15 @@ namespace Fennodex.WPF.LiveRoom
         {
             var screenshare = new Screenshare();
             var context = new ScreenshareContext();
+            // 2K and 4K are offered only when the room's features allow them.
+            if (!enabled2k)
+            {
+                context.ResolutionOptions.Remove(ScreenshareContext.ResolutionValues[3]);
+            }
+            if (!enabled4k)
+            {
+                context.ResolutionOptions.Remove(ScreenshareContext.ResolutionValues[4]);
+            }
             var popupWindow = new PopupWindow(false);
             screenshare.DataContext = context;
             screenshare.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -97,7 +107,7 @@ namespace Fennodex.WPF.LiveRoom
                 int maxBitrateInBps = context.BitRate * 1000;
 
                 int audioCaptureIndex = context.SelectedAudioSource?.Value ?? -1;
-                NativeStreamAudioChannelLayout audioChannelLayout = context.SelectedAudioChannelLayout?.Value ?? NativeStreamAudioChannelLayout.STEREO;
+                NativeStreamAudioChannelLayout audioChannelLayout = context.SelectedAudioChannelLayout?.Value ?? NativeStreamAudioChannelLayout.LayoutStereo;
 
                 LiveRoomInterface.LiveRoom_VideoRoomScreenshare(isDesktop, contextId, framerate, resolution,
                     minBitrateInBps, maxBitrateInBps, audioCaptureIndex, audioChannelLayout);

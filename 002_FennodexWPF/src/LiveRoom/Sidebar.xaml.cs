@@ -17,7 +17,7 @@ namespace Fennodex.WPF.LiveRoom
         public Sidebar()
         {
             UI.NativeMethods.Configuration.ConnectionInfo connectionInfo = UI.NativeMethods.Configuration.GetConnectionInfo();
-            UI.NativeMethods.GraphQL.GraphQLClient_WebsocketInit("wss://" + connectionInfo.HostName + "/api/graphql");
+            UI.NativeMethods.GraphQL.GraphQLClient_WebsocketInit("wss://" + connectionInfo.HostName + ":" + connectionInfo.HostPort + "/api/graphql");
             InitializeComponent();
         }
 

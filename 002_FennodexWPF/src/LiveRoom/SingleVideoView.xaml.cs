@@ -19,7 +19,7 @@ namespace Fennodex.WPF.LiveRoom
         /// Reads and writes go through GetValue/SetValue; the value is passed to the native view
         /// only when BuildWindowCore runs, so later changes do not reach an existing view.
         /// </summary>
-        public static readonly DependencyProperty ScaleToFitProperty = DependencyProperty.Register("ScaleToFit", typeof(bool), typeof(Fennodex.WPF.NativeStream.Controls.ReadonlyProperty));
+        public static readonly DependencyProperty ScaleToFitProperty = DependencyProperty.Register("ScaleToFit", typeof(bool), typeof(SingleVideoView));
 
         private ControlHostQt host = null;
         /// <summary>
@@ -40,10 +40,10 @@ namespace Fennodex.WPF.LiveRoom
         private string streamId = "";
 
         /// <summary>
-        /// Holds the most recent StartDeviceCapture request made before the view was ready. Each
-        /// new request replaces the previous one.
+        /// Holds the most recent capture request (of any kind) made before the view was ready.
+        /// Each new request replaces the previous one.
         /// </summary>
-        private PendingDeviceInitialization pendingDeviceInitialization = null;
+        private Action pendingCapture = null;
 
         public EventHandler CaptureFailed;
 
@@ -113,11 +113,13 @@ namespace Fennodex.WPF.LiveRoom
 
                         EnableAudioCapture();
 
-                        // Replays the request saved by StartDeviceCapture while the view was not
+                        // Replays the request saved by a Start*Capture call while the view was not
                         // yet loaded.
-                        if (pendingDeviceInitialization != null)
+                        if (pendingCapture != null)
                         {
-                            StartDeviceCapture(pendingDeviceInitialization.selectionType, pendingDeviceInitialization.videoDeviceId, pendingDeviceInitialization.audioDeviceId, pendingDeviceInitialization.targetFPS, pendingDeviceInitialization.targetBitRate, pendingDeviceInitialization.pixelFormat, pendingDeviceInitialization.colorSpace, pendingDeviceInitialization.quality, pendingDeviceInitialization.audioChannelLayout, pendingDeviceInitialization.audioMeterStatusCallback, pendingDeviceInitialization.metadataCallback);
+                            var replay = pendingCapture;
+                            pendingCapture = null;
+                            replay();
                         }
 
                         hostHandleMutex.ReleaseMutex();
@@ -138,36 +140,20 @@ namespace Fennodex.WPF.LiveRoom
         {
         }
 
-        private class PendingDeviceInitialization
-        {
-            public LiveRoomInterface.DeviceSelectionType selectionType { get; set; }
-
-            public int videoDeviceId { get; set; }
-            public int audioDeviceId { get; set; }
-            public double targetFPS { get; set; }
-            public int targetBitRate { get; set; }
-            public LiveRoomInterface.StreamPixelFormat pixelFormat { get; set; }
-            public VideoColorCodePoints colorSpace { get; set; }
-            public LiveRoomInterface.StreamVideoQuality quality { get; set; }
-            public LiveRoomInterface.StreamAudioChannelLayout audioChannelLayout { get; set; }
-            public LiveRoomInterface.AudioMeterStatusCallback audioMeterStatusCallback { get; set; }
-            public LiveRoomInterface.DeviceMetadataUpdatedCallbackInterop metadataCallback { get; set; }
-        }
-
         /// <summary>
         /// Starts capturing at once only when a native view exists and its host has loaded.
-        /// Otherwise it stores the arguments for the OnLoaded handler.
+        /// Otherwise it stores the request for the OnLoaded handler.
         /// </summary>
-        public void StartDeviceCapture(LiveRoomInterface.DeviceSelectionType selectionType, int videoCaptureId, int audioCaptureId, double targetFPS, int targetBitRate, LiveRoomInterface.StreamPixelFormat pixelFormat, VideoColorCodePoints colorSpace, LiveRoomInterface.StreamVideoQuality quality, LiveRoomInterface.StreamAudioChannelLayout audioChannelLayout, LiveRoomInterface.AudioMeterStatusCallback audioMeterStatusCallback, LiveRoomInterface.DeviceMetadataUpdatedCallbackInterop metadataCallback)
+        public void StartOtherDeviceCapture(LiveRoomInterface.DeviceSelectionType selectionType, int videoCaptureId, int audioCaptureId, double targetFPS, int targetBitRate, LiveRoomInterface.NativeStreamPixelFormat pixelFormat, ColorSpacePrimitives colorSpace, int quality, LiveRoomInterface.NativeStreamAudioChannelLayout audioChannelLayout, LiveRoomInterface.AudioMeterStatusCallback audioMeterStatusCallback, LiveRoomInterface.OtherDeviceMetadataUpdatedCallbackInterop metadataCallback)
         {
             if (viewId >= 0 && isLoaded)
             {
-                if (LiveRoomInterface.LiveRoom_StartVideoViewDeviceCapture(viewId, selectionType, videoCaptureId, audioCaptureId, targetFPS, targetBitRate, pixelFormat, colorSpace, quality, audioChannelLayout, audioMeterStatusCallback))
+                if (LiveRoomInterface.LiveRoom_VideoViewStartOtherDeviceCapture(viewId, selectionType, videoCaptureId, audioCaptureId, targetFPS, targetBitRate, pixelFormat, colorSpace, quality, audioChannelLayout, audioMeterStatusCallback, out IntPtr sourceIdHandle))
                 {
-                    // For example, viewId 3 gives "video_view_3_device". The metadata observer is
-                    // registered and later removed under this name.
-                    streamId = string.Format("video_view_{0}_device", viewId);
-                    LiveRoomInterface.LiveRoom_StartStreamDeviceMetadataObserver(streamId, metadataCallback);
+                    // The metadata observer is registered and later removed under the source id
+                    // the native capture returns.
+                    streamId = InteropHelpers.ConvertInteropString(sourceIdHandle);
+                    LiveRoomInterface.LiveRoom_StartNativeStreamOtherDeviceMetadataObserver(streamId, metadataCallback);
                 }
                 else
                 {
@@ -177,20 +163,62 @@ namespace Fennodex.WPF.LiveRoom
             }
             else
             {
-                pendingDeviceInitialization = new PendingDeviceInitialization
+                pendingCapture = () => StartOtherDeviceCapture(selectionType, videoCaptureId, audioCaptureId, targetFPS, targetBitRate, pixelFormat, colorSpace, quality, audioChannelLayout, audioMeterStatusCallback, metadataCallback);
+            }
+        }
+
+        /// <summary>
+        /// A null configuration starts nothing. Queued like StartOtherDeviceCapture.
+        /// </summary>
+        public void StartDeckLinkCapture(Configuration.NativeStreamDeckLinkConfiguration config, LiveRoomInterface.AudioMeterStatusCallback audioMeterStatusCallback, LiveRoomInterface.DeckLinkMetadataUpdatedCallbackInterop metadataCallback)
+        {
+            if (config == null)
+            {
+                return;
+            }
+
+            if (viewId >= 0 && isLoaded)
+            {
+                if (LiveRoomInterface.LiveRoom_VideoViewStartDeckLinkCapture(viewId, config.DeviceId, config.BitRate, config.ConnectionType, config.DisplayMode, config.PixelFormat, config.ColorSpace, config.AllowApproximateGamma, config.EnablePixelWeaveScaling, config.AudioChannelLayout, audioMeterStatusCallback, out IntPtr sourceIdHandle))
                 {
-                    selectionType = selectionType,
-                    videoDeviceId = videoCaptureId,
-                    audioDeviceId = audioCaptureId,
-                    targetFPS = targetFPS,
-                    targetBitRate = targetBitRate,
-                    pixelFormat = pixelFormat,
-                    colorSpace = colorSpace,
-                    quality = quality,
-                    audioChannelLayout = audioChannelLayout,
-                    audioMeterStatusCallback = audioMeterStatusCallback,
-                    metadataCallback = metadataCallback
-                };
+                    streamId = InteropHelpers.ConvertInteropString(sourceIdHandle);
+                    LiveRoomInterface.LiveRoom_StartNativeStreamDeckLinkMetadataObserver(streamId, metadataCallback);
+                }
+                else
+                {
+                    CaptureFailed?.Invoke(null, null);
+                }
+            }
+            else
+            {
+                pendingCapture = () => StartDeckLinkCapture(config, audioMeterStatusCallback, metadataCallback);
+            }
+        }
+
+        /// <summary>
+        /// The preview takes the source's own frame rate (0, the selector's default) at the
+        /// selector's default resolution and its bit rate. The native call returns no source id,
+        /// so the observer is named after the view, for example "video_view_3_device".
+        /// Queued like StartOtherDeviceCapture.
+        /// </summary>
+        public void StartNDICapture(string sourceName, LiveRoomInterface.NDISourceBandwidth bandwidth, LiveRoomInterface.NDIPixelFormat colorFormat, ColorSpaceRange colorSpaceRange, LiveRoomInterface.AudioMeterStatusCallback audioMeterStatusCallback, LiveRoomInterface.NDIMetadataUpdatedCallbackInterop metadataCallback)
+        {
+            if (viewId >= 0 && isLoaded)
+            {
+                int resolution = NativeStreamNDISelectorContext.AvailableResolutions[2].Value;
+                if (LiveRoomInterface.LiveRoom_VideoViewStartNDICapture(viewId, sourceName, 0.0, resolution, NativeStreamSelectorUtils.GetBitRateForQuality(resolution), bandwidth, colorFormat, colorSpaceRange, audioMeterStatusCallback))
+                {
+                    streamId = string.Format("video_view_{0}_device", viewId);
+                    LiveRoomInterface.LiveRoom_StartNativeStreamNDIMetadataObserver(streamId, metadataCallback);
+                }
+                else
+                {
+                    CaptureFailed?.Invoke(null, null);
+                }
+            }
+            else
+            {
+                pendingCapture = () => StartNDICapture(sourceName, bandwidth, colorFormat, colorSpaceRange, audioMeterStatusCallback, metadataCallback);
             }
         }
 
@@ -204,7 +232,7 @@ namespace Fennodex.WPF.LiveRoom
 
             if (!string.IsNullOrEmpty(streamId))
             {
-                LiveRoomInterface.LiveRoom_StopStreamMetadataObserver(streamId);
+                LiveRoomInterface.LiveRoom_StopNativeStreamMetadataObserver(streamId);
             }
             streamId = string.Empty;
         }
@@ -230,7 +258,7 @@ namespace Fennodex.WPF.LiveRoom
         /// </summary>
         private void ControlHostElement_OnSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (viewId <= 0)
+            if (viewId < 0)
             {
                 InitControlHost();
             }
@@ -238,7 +266,7 @@ namespace Fennodex.WPF.LiveRoom
 
         /// <summary>
         /// Visible: rebuilds the host. Hidden: stops the capture and drops the host, so later
-        /// StartDeviceCapture calls are queued until the next OnLoaded.
+        /// Start*Capture calls are queued until the next OnLoaded.
         /// </summary>
         private void SingleVideoView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
