@@ -301,7 +301,7 @@ namespace Fennodex.WPF.LiveRoom
                     }
 
                     AudioMixer.AudioMixer.ShowPopup(audioMixerContext);
-                    // Called after the popup opens, on every opening.
+                    // ShowPopup is modal, so this runs once the mixer has closed.
                     LiveRoomInterface.LiveRoom_VideoRoomUntoggleAudioMixer();
                 }));
             }
