@@ -117,9 +117,7 @@ namespace Fennodex.WPF.LiveRoom
                         // yet loaded.
                         if (pendingCapture != null)
                         {
-                            var replay = pendingCapture;
-                            pendingCapture = null;
-                            replay();
+                            pendingCapture();
                         }
 
                         hostHandleMutex.ReleaseMutex();
