@@ -3,8 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.Configuration;
-using Fennodex.WPF.CallScreen;
+using static Fennodex.UI.NativeMethods.Configuration;
 using Fennodex.WPF.Dashboard;
 using Fennodex.WPF.LiveRoom;
 

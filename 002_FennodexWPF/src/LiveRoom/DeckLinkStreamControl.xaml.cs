@@ -1,12 +1,11 @@
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.Configuration;
+using static Fennodex.UI.NativeMethods.Configuration;
 using Fennodex.WPF.Controls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Navigation;
-using Fennodex.UI.NativeMethods.Extensions;
 
 namespace Fennodex.WPF.LiveRoom
 {

@@ -1,7 +1,5 @@
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.Configuration;
-using Fennodex.UI.NativeMethods.WebPreview;
-using Fennodex.WPF.Core;
+using static Fennodex.UI.NativeMethods.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

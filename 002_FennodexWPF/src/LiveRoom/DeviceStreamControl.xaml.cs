@@ -1,5 +1,5 @@
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.Configuration;
+using static Fennodex.UI.NativeMethods.Configuration;
 using Fennodex.WPF.Controls;
 using Fennodex.WPF.NativeStream.Controls;
 using System;

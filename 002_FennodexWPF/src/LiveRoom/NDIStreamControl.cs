@@ -5,8 +5,8 @@ using System.Windows.Navigation;
 using System.Windows.Threading;
 using Fennodex.UI;
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.Configuration;
-using Fennodex.UI.NativeMethods.LiveRoomInterface;
+using static Fennodex.UI.NativeMethods.Configuration;
+using static Fennodex.UI.NativeMethods.LiveRoomInterface;
 using Fennodex.WPF.Controls;
 using Forms = System.Windows.Forms;
 

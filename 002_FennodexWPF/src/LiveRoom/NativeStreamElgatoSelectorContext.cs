@@ -1,6 +1,6 @@
 using Fennodex.UI;
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.Configuration;
+using static Fennodex.UI.NativeMethods.Configuration;
 using static Fennodex.UI.NativeMethods.InteropHelpers;
 using static Fennodex.UI.NativeMethods.LiveRoomInterface;
 using System;

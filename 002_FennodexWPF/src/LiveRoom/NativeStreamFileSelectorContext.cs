@@ -7,11 +7,10 @@ using System.Text.RegularExpressions;
 using System.Web;
 using System.Windows.Threading;
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.Configuration;
+using static Fennodex.UI.NativeMethods.Configuration;
 using Fennodex.WPF.Controls;
 
 using static Fennodex.UI.NativeMethods.LiveRoomInterface;
-using Fennodex.WPF.UI;
 
 namespace Fennodex.WPF.LiveRoom
 {

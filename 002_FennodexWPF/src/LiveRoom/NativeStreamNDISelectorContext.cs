@@ -1,7 +1,6 @@
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.Configuration;
-using Fennodex.UI.NativeMethods.LiveRoomInterface;
-using Fennodex.WPF.Utils;
+using static Fennodex.UI.NativeMethods.Configuration;
+using static Fennodex.UI.NativeMethods.LiveRoomInterface;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
