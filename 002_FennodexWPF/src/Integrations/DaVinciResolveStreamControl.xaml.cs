@@ -1,3 +1,4 @@
+#nullable enable
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -57,7 +58,7 @@ public partial class DaVinciResolveStreamControl : UserControl
         // Marking the event handled keeps this click from bubbling up to the window bar, whose
         // left-button-down handler starts a drag.
         e.Handled = true;
-        IntegrationPopup? window = (IntegrationPopup?)GetWindow(this);
+        IntegrationPopup? window = (IntegrationPopup?)Window.GetWindow(this);
         window?.Minimize();
     }
 
@@ -76,13 +77,13 @@ public partial class DaVinciResolveStreamControl : UserControl
 
     private void WindowBar_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        IntegrationPopup? window = GetWindow(this) as IntegrationPopup;
+        IntegrationPopup? window = Window.GetWindow(this) as IntegrationPopup;
         window?.StartDragging();
     }
 
     private void WindowBar_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
     {
-        IntegrationPopup? window = GetWindow(this) as IntegrationPopup;
+        IntegrationPopup? window = Window.GetWindow(this) as IntegrationPopup;
         window?.StopDragging();
     }
 

@@ -136,7 +136,7 @@ namespace Fennodex.WPF.LiveRoom
             {
                 switch (integrationInput.Value.integrationType)
                 {
-                    case LiveRoomInterface.IntegrationType.DaVinci:
+                    case LiveRoomInterface.IntegrationType.DavinciResolve:
                         popup.Title = "Stream DaVinci Resolve with DeckLink";
                         break;
                     default:

@@ -381,7 +381,7 @@ namespace Fennodex.WPF.LiveRoom
         public NativeStreamDisplayMode GetDisplayMode()
         {
             // When nothing is selected, each getter falls back to a fixed value.
-            return DisplayModeField.Selected?.Value ?? NativeStreamDisplayMode.HD1080p25;
+            return DisplayModeField.Selected?.Value ?? NativeStreamDisplayMode.DisplayModeHD1080p25;
         }
         public NativeStreamPixelFormat GetPixelFormat()
         {
@@ -406,7 +406,7 @@ namespace Fennodex.WPF.LiveRoom
         }
         public DeckLinkSDIConfig GetSDIConfig() 
         {
-            return SDIConfigField.Selected?.Value ?? DeckLinkSDIConfig.Single4K_Quadrant;
+            return SDIConfigField.Selected?.Value ?? DeckLinkSDIConfig.SingleLink;
         }
         public bool GetAllowApproximateGamma() 
         {
