@@ -49,7 +49,7 @@ namespace Fennodex.WPF.LiveRoom
             {
                 // The preview capture is stopped before the network capture starts.
                 selector.StopPreview();
-                NativeMethods.LiveRoomInterface.LiveRoom_StartNativeStreamNetworkCapture(
+                LiveRoom_StartNativeStreamNetworkCapture(
                     sourceName,
                     selector.NDIContext.GetFramerate(),
                     selector.NDIContext.GetResolution(),
@@ -108,7 +108,7 @@ namespace Fennodex.WPF.LiveRoom
                         {
                             // The running stream is stopped before StartStream, since only one may
                             // be active.
-                            NativeMethods.LiveRoomInterface.LiveRoom_StopNativeStream();
+                            LiveRoom_StopNativeStream();
                             StartStream(selector, popup);
                         };
                     }

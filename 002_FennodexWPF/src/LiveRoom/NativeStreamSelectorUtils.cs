@@ -179,6 +179,22 @@ namespace Fennodex.WPF.LiveRoom
         }
 
         /// <summary>
+        ///     Replaces the first option, the "Default for source" entry, with the source's value and label.
+        /// </summary>
+        /// <param name="value">The source's value.</param>
+        /// <param name="message">The label shown for it.</param>
+        /// <param name="setSelected">Whether the entry becomes the selection; it also stays selected if it was.</param>
+        public void SetDefaultValue(T value, string message, bool setSelected)
+        {
+            var wasSelected = Selected == Options[0];
+            Options[0] = new NativeStreamProperty<T>(value, message);
+            if (setSelected || wasSelected)
+            {
+                Selected = Options[0];
+            }
+        }
+
+        /// <summary>
         ///     Checks if the dropdown has already been set.
         /// </summary>
         /// <returns>True if the dropdown has a selection, false otherwise.</returns>
