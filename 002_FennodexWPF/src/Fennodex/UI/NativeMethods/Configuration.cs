@@ -329,11 +329,11 @@ namespace Fennodex.UI.NativeMethods
                 // two calls, or it hits the wrong store.
                 Configuration_SetCustomConfigLocation(customConfigFilePath);
                 var configuration = new NativeStreamDeckLinkConfiguration();
-                // DeviceId is stored as an int and widened on read. With no stored value it stays
+                // DeviceId is stored as the text of the 64-bit id. With no stored value it stays
                 // 0, since no default id is taken.
-                if (Configuration_GetPropertyInt(NativeStreamDeckLinkDeviceIdConfigKey, out int deviceId))
+                if (ulong.TryParse(GetPropertyString(NativeStreamDeckLinkDeviceIdConfigKey), out ulong deviceId))
                 {
-                    configuration.DeviceId = (ulong)deviceId;
+                    configuration.DeviceId = deviceId;
                 }
                 // Two stored forms are accepted: an enum member name is tried first, then the
                 // integer form that Save writes. Enum.TryParse also accepts numeric text and does
@@ -502,7 +502,7 @@ namespace Fennodex.UI.NativeMethods
                 // always overwritten.
                 if (deviceId != null)
                 {
-                    Configuration_SetPropertyInt(NativeStreamDeckLinkDeviceIdConfigKey, (int)deviceId.Value);
+                    Configuration_SetPropertyString(NativeStreamDeckLinkDeviceIdConfigKey, deviceId.Value.ToString());
                 }
                 // Null becomes "", so Load later returns "" rather than defDeviceName for this
                 // key.
@@ -613,7 +613,7 @@ namespace Fennodex.UI.NativeMethods
             private LiveRoomInterface.FileSelectionType SelectionType { get; }
 
             /// <summary>
-            /// Keys depend on the selection type. File uses the "NativeStream.File" prefix and
+            /// Keys depend on the selection type. LocalFile uses the "NativeStream.File" prefix and
             /// every other value uses "NativeStream.URL". For example, URL's path key is
             /// "NativeStream.URL.Path".
             /// </summary>
@@ -735,7 +735,7 @@ namespace Fennodex.UI.NativeMethods
             private LiveRoomInterface.DeviceSelectionType SelectionType { get; }
 
             /// <summary>
-            /// Device uses the "NativeStream.Device" prefix and every other selection type uses
+            /// AnyDevice uses the "NativeStream.Device" prefix and every other selection type uses
             /// "NativeStream.Elgato". For example, the Elgato fps key is "NativeStream.Elgato.Fps".
             /// </summary>
             private string NativeStreamPrefixConfigKey { get => SelectionType == LiveRoomInterface.DeviceSelectionType.AnyDevice ? "NativeStream.Device" : "NativeStream.Elgato"; }
