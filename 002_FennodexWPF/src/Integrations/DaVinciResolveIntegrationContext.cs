@@ -24,8 +24,6 @@ namespace Fennodex.WPF.Integrations
         {
             WindowHandle = windowHandle;
             WindowName = windowName;
-            Room = room;
-            Streaming = streamingContext;
             DeckLinkContext = new DeckLinkStreamControlContext();
         }
 
@@ -37,10 +35,6 @@ namespace Fennodex.WPF.Integrations
         public long WindowHandle { get; }
 
         public string WindowName { get; }
-
-        public Room Room { get; }
-
-        public StreamingContext Streaming { get; }
 
         public DeckLinkStreamControlContext DeckLinkContext { get; }
 
