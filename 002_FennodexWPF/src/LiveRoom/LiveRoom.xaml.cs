@@ -301,7 +301,7 @@ namespace Fennodex.WPF.LiveRoom
                     }
 
                     AudioMixer.AudioMixer.ShowPopup(audioMixerContext);
-                    // Called after the popup opens, on every opening.
+                    // ShowPopup is modal, so this runs once the mixer has closed.
                     LiveRoomInterface.LiveRoom_VideoRoomUntoggleAudioMixer();
                 }));
             }
@@ -619,7 +619,7 @@ namespace Fennodex.WPF.LiveRoom
         private void OnStartedRecordingCallback(long startTime)
         {
             var profile = GraphQL.CStringToStringUni(GraphQL.GraphQLClient_GetProfileId(), true);
-            if (Configuration.Configuration_GetPropertyBoolean("Recordings.Show.Notification." + profile, out bool show)
+            if (Configuration.Configuration_GetPropertyBoolean(RecordingNotification.ShowNotificationKeyPrefix + profile, out bool show)
                 && show == false)
             {
                 return;
@@ -937,7 +937,7 @@ namespace Fennodex.WPF.LiveRoom
             // ones; a link to this same room does nothing.
             if (options.OpenRoom)
             {
-                if ((Configuration.GetConnectionInfo().HostName != options.OpenHostSubDomain)
+                if ((Configuration.GetConnectionInfo().HostName != new Uri(options.OpenRoomFullLink).Host)
                     || (((LiveroomContext) DataContext)?.Room.Hash != options.OpenRoomHash))
                 {
                     var confirmationModal =

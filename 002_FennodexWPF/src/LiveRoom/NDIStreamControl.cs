@@ -5,8 +5,8 @@ using System.Windows.Navigation;
 using System.Windows.Threading;
 using Fennodex.UI;
 using Fennodex.UI.NativeMethods;
-using Fennodex.UI.NativeMethods.Configuration;
-using Fennodex.UI.NativeMethods.LiveRoomInterface;
+using static Fennodex.UI.NativeMethods.Configuration;
+using static Fennodex.UI.NativeMethods.LiveRoomInterface;
 using Fennodex.WPF.Controls;
 using Forms = System.Windows.Forms;
 
@@ -49,7 +49,7 @@ namespace Fennodex.WPF.LiveRoom
             {
                 // The preview capture is stopped before the network capture starts.
                 selector.StopPreview();
-                NativeMethods.LiveRoomInterface.LiveRoom_StartNativeStreamNetworkCapture(
+                LiveRoom_StartNativeStreamNetworkCapture(
                     sourceName,
                     selector.NDIContext.GetFramerate(),
                     selector.NDIContext.GetResolution(),
@@ -108,7 +108,7 @@ namespace Fennodex.WPF.LiveRoom
                         {
                             // The running stream is stopped before StartStream, since only one may
                             // be active.
-                            NativeMethods.LiveRoomInterface.LiveRoom_StopNativeStream();
+                            LiveRoom_StopNativeStream();
                             StartStream(selector, popup);
                         };
                     }
