@@ -89,9 +89,13 @@ namespace Fennodex.WPF.Dashboard
 						new string(createdAt).TrimEnd((char)0),
 						shareCount,
 						isProtected,
+						adminAccessToken,
 						hasAccessControlRule,
-						isOwner,
-						adminAccessToken);
+						hasAccessControlRule)
+					{
+						IsYourRoom = hasAccessControlRule,
+						CanRecord = isOwner
+					};
 					CustomCommands.TryExecute(CustomCommands.EnterLobby, newRoom);
 				}
 			}

@@ -151,10 +151,14 @@ namespace Fennodex.WPF.Dashboard
                     new string(orgId).TrimEnd('\0'),
                     participantCount,
                     isPublic,
+                    canInvite,
                     isYourRoom,
-                    canRecord,
-                    canInvite
-                );
+                    isYourRoom
+                )
+                {
+                    IsYourRoom = isYourRoom,
+                    CanRecord = canRecord
+                };
 
                 managedRooms.Add(managedRoom);
             }

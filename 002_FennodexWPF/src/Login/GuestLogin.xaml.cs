@@ -93,7 +93,7 @@ namespace Fennodex.WPF.Login
                     var guestLoginCreateResult = Fennodex.UI.NativeMethods.GraphQL.CStringToString(Fennodex.UI.NativeMethods.GraphQL.GraphQLClient_CreateGuestLogin(displayName, trackingId), true);
 
                     //This acts like a login / auth action in that they have credintials.
-                    NativeMethods.RESTApi.RESTApi_ReloadAuthCredentials();
+                    RESTApi.RESTApi_ReloadAuthCredentials();
 
                     // A room hash is preferred. Processing is reset only when the join fails;
                     // after a successful join it stays true.

@@ -1,5 +1,6 @@
 using Fennodex.UI.NativeMethods;
 using Fennodex.WPF.Controls;
+using Fennodex.WPF.Dashboard;
 using Fennodex.WPF.Modals;
 using System;
 using System.Threading;
@@ -13,7 +14,7 @@ namespace Fennodex.WPF.Login
         /// <summary>
         /// The result of parsing a link. Invalid rejects the link before any host or network work.
         /// </summary>
-        private enum LinkType
+        internal enum LinkType
         {
             Invalid,
             RoomLink,
@@ -27,6 +28,47 @@ namespace Fennodex.WPF.Login
         private static bool ValidateGuid(in string hash)
         {
             return (!String.IsNullOrEmpty(hash) && Guid.TryParse(hash, out _));
+        }
+
+        /// <summary>
+        /// Parses the two link forms the client hands out: https://{host}/rooms/{hash} and
+        /// https://{host}/accept_special_invite/{code}?roomId={id}. Each id must be a GUID, because
+        /// Join does not check them again; anything else is Invalid.
+        /// </summary>
+        internal static LinkType ValidateRoomLink(in string link, out string host, out string roomHash, out string specialInviteId, out string roomId)
+        {
+            host = null;
+            roomHash = null;
+            specialInviteId = null;
+            roomId = null;
+
+            if (!Uri.TryCreate(link, UriKind.Absolute, out Uri uri) || uri.Scheme != Uri.UriSchemeHttps)
+            {
+                return LinkType.Invalid;
+            }
+
+            if (uri.Segments.Length == 3 && uri.Segments[1] == "rooms/" && ValidateGuid(uri.Segments[2]))
+            {
+                host = uri.Host;
+                roomHash = uri.Segments[2];
+                return LinkType.RoomLink;
+            }
+
+            if (uri.Segments.Length == 3 && uri.Segments[1] == "accept_special_invite/" && ValidateGuid(uri.Segments[2]))
+            {
+                foreach (string pair in uri.Query.TrimStart('?').Split('&'))
+                {
+                    if (pair.StartsWith("roomId=") && ValidateGuid(Uri.UnescapeDataString(pair.Substring("roomId=".Length))))
+                    {
+                        host = uri.Host;
+                        specialInviteId = uri.Segments[2];
+                        roomId = Uri.UnescapeDataString(pair.Substring("roomId=".Length));
+                        return LinkType.InviteLink;
+                    }
+                }
+            }
+
+            return LinkType.Invalid;
         }
 
         /// <summary>

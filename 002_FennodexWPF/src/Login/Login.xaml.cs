@@ -76,13 +76,13 @@ namespace Fennodex.WPF.Login
 
                 LoginContext loginInfo = eventArgs.Argument as LoginContext;
 
-                var task = NativeMethods.RESTApi.Login(loginInfo.Email, loginInfo.Password, loginInfo.Code2fa, connectionInfo.TrackingID);
+                var task = RESTApi.Login(loginInfo.Email, loginInfo.Password, loginInfo.Code2fa, connectionInfo.TrackingID);
                 
-                if (task.Result.Status == NativeMethods.RESTApi.StatusCode.Success)
+                if (task.Result.Status == RESTApi.StatusCode.Success)
                 {
                     // The GraphQL websocket is opened only after a successful login, using the
                     // configured host and port.
-                    NativeMethods.GraphQL.GraphQLClient_WebsocketInit("wss://" + connectionInfo.HostName + ":" + connectionInfo.HostPort + "/api/graphql");
+                    GraphQL.GraphQLClient_WebsocketInit("wss://" + connectionInfo.HostName + ":" + connectionInfo.HostPort + "/api/graphql");
                 }
 
                 eventArgs.Result = task.Result;
@@ -101,10 +101,10 @@ namespace Fennodex.WPF.Login
         {
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
-                var response = eventArgs.Result as NativeMethods.RESTApi.LoginResponse;
+                var response = eventArgs.Result as RESTApi.LoginResponse;
                 if (response != null)
                 {
-                    if(response.Status == NativeMethods.RESTApi.StatusCode.Success)
+                    if(response.Status == RESTApi.StatusCode.Success)
                     {
                         // A room hash takes precedence over a special invite. An invite is used
                         // only when both its ID and the room ID are non-empty; otherwise sign-in
@@ -140,11 +140,11 @@ namespace Fennodex.WPF.Login
                         companySSO.CompanySSOInfo.RoomId = LoginInfo.RoomId;
                         CustomCommands.TryExecute(CustomCommands.GoToLoginSection, companySSO, this);
                     }
-                    else if (response.Status == NativeMethods.RESTApi.StatusCode.AuthenticationError)
+                    else if (response.Status == RESTApi.StatusCode.AuthenticationError)
                     {
                         ToastPopup.Error(LoginResources.AuthenticationError, true, 3);
                     }
-                    else if (response.Status == NativeMethods.RESTApi.StatusCode.NetworkError)
+                    else if (response.Status == RESTApi.StatusCode.NetworkError)
                     {
                         ToastPopup.Error(LoginResources.NetworkError, true, 3);
                     }

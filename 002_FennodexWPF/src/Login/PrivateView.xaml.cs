@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows;
-using Fennodex.WPF.Globals;
 
 namespace Fennodex.WPF.Login
 {

@@ -63,12 +63,12 @@ namespace Fennodex.WPF.Login
         {
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
-                var response = eventArgs.Result as NativeMethods.RESTApi.LoginResponse;
+                var response = eventArgs.Result as RESTApi.LoginResponse;
                 if (response != null)
                 {
                     // Success routes exactly as on the Login screen: room hash first, then a
                     // complete special invite, else login complete.
-                    if (response.Status == NativeMethods.RESTApi.StatusCode.Success)
+                    if (response.Status == RESTApi.StatusCode.Success)
                     {
                         if (!string.IsNullOrEmpty(LoginInfo.RoomHash))
                         {
@@ -89,11 +89,11 @@ namespace Fennodex.WPF.Login
                         // this screen.
                         ToastPopup.Error(LoginResources.TwoFactorCodeInvalid, true, 3);
                     }
-                    else if (response.Status == NativeMethods.RESTApi.StatusCode.AuthenticationError)
+                    else if (response.Status == RESTApi.StatusCode.AuthenticationError)
                     {
                         Controls.ToastPopup.Error(LoginResources.AuthenticationError, true, 3);
                     }
-                    else if (response.Status == NativeMethods.RESTApi.StatusCode.NetworkError)
+                    else if (response.Status == RESTApi.StatusCode.NetworkError)
                     {
                         Controls.ToastPopup.Error(LoginResources.NetworkError, true, 3);
                     }
