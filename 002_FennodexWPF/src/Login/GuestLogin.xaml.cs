@@ -87,6 +87,7 @@ namespace Fennodex.WPF.Login
                 string roomHash = this.GuestLoginInfo.RoomHash;
                 string specialInviteId = this.GuestLoginInfo.SpecialInviteId;
                 string roomId = this.GuestLoginInfo.RoomId;
+                GuestLoginContext guestLoginInfo = this.GuestLoginInfo;
 
                 System.Threading.Thread thread = new System.Threading.Thread(() =>
                 {
@@ -101,14 +102,14 @@ namespace Fennodex.WPF.Login
                     {
                         if (!JoinRoom.JoinWithHash(roomHash))
                         {
-                            this.GuestLoginInfo.Processing = false;
+                            guestLoginInfo.Processing = false;
                         }
                     }
                     else
                     {
                         if (!JoinRoom.JoinWithSpecialInvite(specialInviteId, roomId))
                         {
-                            this.GuestLoginInfo.Processing = false;
+                            guestLoginInfo.Processing = false;
                         }
                     }
                 });
