@@ -320,7 +320,7 @@ namespace Fennodex.WPF.Dashboard.RoomAccessDialog
             {
                 if (isError)
                 {
-                    ToastPopupContent.Background = Application.Current.TryFindResource("FennodexSuccess") as SolidColorBrush;
+                    ToastPopupContent.Background = Application.Current.TryFindResource("FennodexError") as SolidColorBrush;
                     var bimage = new BitmapImage();
                     bimage.BeginInit();
                     bimage.UriSource = new Uri("../../Resources/info.png", UriKind.RelativeOrAbsolute);
