@@ -14,7 +14,7 @@ namespace Fennodex.WPF.Login
         /// <summary>
         /// The result of parsing a link. Invalid rejects the link before any host or network work.
         /// </summary>
-        internal enum LinkType
+        public enum LinkType
         {
             Invalid,
             RoomLink,
@@ -35,7 +35,7 @@ namespace Fennodex.WPF.Login
         /// https://{host}/accept_special_invite/{code}?roomId={id}. Each id must be a GUID, because
         /// Join does not check them again; anything else is Invalid.
         /// </summary>
-        internal static LinkType ValidateRoomLink(in string link, out string host, out string roomHash, out string specialInviteId, out string roomId)
+        public static LinkType ValidateRoomLink(in string link, out string host, out string roomHash, out string specialInviteId, out string roomId)
         {
             host = null;
             roomHash = null;
