@@ -58,11 +58,12 @@ namespace Fennodex.WPF.Login
             {
                 foreach (string pair in uri.Query.TrimStart('?').Split('&'))
                 {
-                    if (pair.StartsWith("roomId=") && ValidateGuid(Uri.UnescapeDataString(pair.Substring("roomId=".Length))))
+                    string value = pair.StartsWith("roomId=") ? Uri.UnescapeDataString(pair.Substring("roomId=".Length)) : null;
+                    if (ValidateGuid(value))
                     {
                         host = uri.Host;
                         specialInviteId = uri.Segments[2];
-                        roomId = Uri.UnescapeDataString(pair.Substring("roomId=".Length));
+                        roomId = value;
                         return LinkType.InviteLink;
                     }
                 }
