@@ -87,13 +87,14 @@ namespace Fennodex.WPF.Login
                 string roomHash = this.GuestLoginInfo.RoomHash;
                 string specialInviteId = this.GuestLoginInfo.SpecialInviteId;
                 string roomId = this.GuestLoginInfo.RoomId;
+                GuestLoginContext guestLoginInfo = this.GuestLoginInfo;
 
                 System.Threading.Thread thread = new System.Threading.Thread(() =>
                 {
                     var guestLoginCreateResult = Fennodex.UI.NativeMethods.GraphQL.CStringToString(Fennodex.UI.NativeMethods.GraphQL.GraphQLClient_CreateGuestLogin(displayName, trackingId), true);
 
                     //This acts like a login / auth action in that they have credintials.
-                    NativeMethods.RESTApi.RESTApi_ReloadAuthCredentials();
+                    RESTApi.RESTApi_ReloadAuthCredentials();
 
                     // A room hash is preferred. Processing is reset only when the join fails;
                     // after a successful join it stays true.
@@ -101,14 +102,14 @@ namespace Fennodex.WPF.Login
                     {
                         if (!JoinRoom.JoinWithHash(roomHash))
                         {
-                            this.GuestLoginInfo.Processing = false;
+                            guestLoginInfo.Processing = false;
                         }
                     }
                     else
                     {
                         if (!JoinRoom.JoinWithSpecialInvite(specialInviteId, roomId))
                         {
-                            this.GuestLoginInfo.Processing = false;
+                            guestLoginInfo.Processing = false;
                         }
                     }
                 });
