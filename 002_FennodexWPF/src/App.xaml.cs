@@ -60,6 +60,9 @@ namespace Fennodex.UI
 
         protected override void OnStartup(StartupEventArgs e)
         {
+            // The version file, the test sound and the updater are read by relative paths; a link can
+            // start the client from another folder, so the working folder is the exe's own.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             instanceHandler = new RunningInstanceHandler(new ArgumentOptions(e.Args).ForceNewInstance);
             if (!instanceHandler.IsFirstInstance)
             {
