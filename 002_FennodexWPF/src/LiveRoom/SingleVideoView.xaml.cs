@@ -195,8 +195,9 @@ namespace Fennodex.WPF.LiveRoom
 
         /// <summary>
         /// The preview takes the source's own frame rate (0, the selector's default) at the
-        /// selector's default resolution and its bit rate. The native call returns no source id,
-        /// so the observer is named after the view, for example "video_view_3_device".
+        /// selector's default resolution and that resolution's bit rate, in bps like the other
+        /// previews. The native call returns no source id, so the observer is named after the
+        /// view, for example "video_view_3_device".
         /// Queued like StartOtherDeviceCapture.
         /// </summary>
         public void StartNDICapture(string sourceName, LiveRoomInterface.NDISourceBandwidth bandwidth, LiveRoomInterface.NDIPixelFormat colorFormat, ColorSpaceRange colorSpaceRange, LiveRoomInterface.AudioMeterStatusCallback audioMeterStatusCallback, LiveRoomInterface.NDIMetadataUpdatedCallbackInterop metadataCallback)
@@ -204,7 +205,7 @@ namespace Fennodex.WPF.LiveRoom
             if (viewId >= 0 && isLoaded)
             {
                 int resolution = NativeStreamNDISelectorContext.AvailableResolutions[2].Value;
-                if (LiveRoomInterface.LiveRoom_VideoViewStartNDICapture(viewId, sourceName, 0.0, resolution, NativeStreamSelectorUtils.GetBitRateForQuality(resolution), bandwidth, colorFormat, colorSpaceRange, audioMeterStatusCallback))
+                if (LiveRoomInterface.LiveRoom_VideoViewStartNDICapture(viewId, sourceName, 0.0, resolution, NativeStreamSelectorUtils.GetBitRateForQuality(resolution) * 1000, bandwidth, colorFormat, colorSpaceRange, audioMeterStatusCallback))
                 {
                     streamId = string.Format("video_view_{0}_device", viewId);
                     LiveRoomInterface.LiveRoom_StartNativeStreamNDIMetadataObserver(streamId, metadataCallback);
