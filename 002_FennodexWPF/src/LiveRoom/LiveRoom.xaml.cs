@@ -937,7 +937,7 @@ namespace Fennodex.WPF.LiveRoom
             // ones; a link to this same room does nothing.
             if (options.OpenRoom)
             {
-                if ((Configuration.GetConnectionInfo().HostName != new Uri(options.OpenRoomFullLink).Host)
+                if ((Configuration.GetConnectionInfo().HostNameSubDomain != options.OpenHostSubDomain)
                     || (((LiveroomContext) DataContext)?.Room.Hash != options.OpenRoomHash))
                 {
                     var confirmationModal =
