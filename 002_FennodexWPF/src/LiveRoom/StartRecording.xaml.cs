@@ -42,14 +42,9 @@ namespace Fennodex.WPF.Recordings
             RecordingNameInput.Focus();
         }
 
-        private void RecordingNameInput_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            StartButton.IsEnabled = !string.IsNullOrWhiteSpace(RecordingNameInput.Text);
-        }
-
         private void StartButton_Click(object sender, RoutedEventArgs e)
         {
-            LiveRoomInterface.LiveRoom_LiveRecordingStartRequest(RecordingNameInput.Text.Trim(), isPublic);
+            LiveRoomInterface.LiveRoom_LiveRecordingStartRequest(RecordingNameInput.Text, isPublic);
             parentWindow?.Close();
         }
 
