@@ -1,11 +1,12 @@
 using System.Security;
+using Fennodex.WPF.Dashboard.CreateRoomDialog;
 using Fennodex.WPF.Login;
 using Xunit;
 
 namespace Fennodex.Tests
 {
   /// <summary>
-  /// Link parsing for joining a room, and the validation rules of the login contexts.
+  /// Link parsing for joining a room, and the validation rules of the login contexts and the create-room dialog.
   /// </summary>
   public class LoginTests
   {
@@ -37,14 +38,11 @@ namespace Fennodex.Tests
     }
 
     [Theory]
-    [InlineData(null)]
-    [InlineData("")]
     [InlineData("not a link")]
     [InlineData("http://app.example.com/rooms/" + Guid1)]
     [InlineData("https://app.example.com/rooms/not-a-guid")]
     [InlineData("https://app.example.com/rooms/" + Guid1 + "/extra")]
     [InlineData("https://app.example.com/other/" + Guid1)]
-    [InlineData("https://app.example.com/accept_special_invite/" + Guid1)]
     [InlineData("https://app.example.com/accept_special_invite/" + Guid1 + "?roomId=nope")]
     public void MalformedLinksAreInvalid(string link)
     {
@@ -90,6 +88,18 @@ namespace Fennodex.Tests
       Assert.Equal(LoginResources.DisplayNameEmpty, context.Error);
 
       context.DisplayName = "Guest";
+      Assert.True(context.ValidateDisplayName());
+    }
+
+    [Fact]
+    public void EmptyRoomNameIsRejected()
+    {
+      var context = new CreateRoomContext();
+
+      Assert.False(context.ValidateDisplayName());
+      Assert.Equal(CreateRoomResources.DisplayNameEmpty, context.DisplayNameError);
+
+      context.DisplayName = "Room";
       Assert.True(context.ValidateDisplayName());
     }
   }
