@@ -87,7 +87,7 @@ namespace Fennodex.WPF.PreRoom
             this.currentStreamKeyState = StreamKeyState.Shown;
             // Once the key is visible, the right button copies it instead of revealing it.
             StreamKeyInput.RightButtonCommand = StreamKeyCommands.CopyToClipboardCommand;
-            StreamKeyInput.ButtonIconSource = "../Resources/linkicon.png";
+            StreamKeyInput.ButtonIconSource = "pack://application:,,,/Resources/linkicon.png";
             this.UpdateControlsContent();
         }
 
@@ -219,7 +219,7 @@ namespace Fennodex.WPF.PreRoom
             switch (this.currentStreamKeyState)
             {
                 case StreamKeyState.Hidden:
-                    this.StreamKeyInput.ButtonIconSource = "../Resources/linkicon.png";
+                    this.StreamKeyInput.ButtonIconSource = "pack://application:,,,/Resources/linkicon.png";
                     this.currentStreamKeyState = StreamKeyState.Shown;
                     break;
                 case StreamKeyState.NotYetCreated:
