@@ -9,13 +9,12 @@ namespace Fennodex.WPF.Transitions
 {
     /// <summary>
     /// Shown between the lobby (or an automatic rejoin) and the live room while the video room
-    /// connection is made. Once Room is set and the control is loaded, it connects once; when the
-    /// native side reports back, a status of 0 enters the live room with the room, anything else
-    /// goes back to the dashboard.
+    /// connection is made. Once loaded, it connects to Room once; when the native side reports
+    /// back, a status of 0 enters the live room with the room, anything else goes back to the
+    /// dashboard.
     /// </summary>
     public partial class LobbyToLiveRoom : UserControl
     {
-        private Dashboard.Room room;
         private bool connectStarted = false;
 
         /// <summary>
@@ -35,30 +34,16 @@ namespace Fennodex.WPF.Transitions
         }
 
         /// <summary>
-        /// The room to connect to. Callers put the control in the window first and then set this.
+        /// The room to connect to. Callers set it right after creating the control or putting it
+        /// in the window, so it is set before Loaded is raised.
         /// </summary>
-        public Dashboard.Room Room
-        {
-            get { return room; }
-            set
-            {
-                room = value;
-                if (IsLoaded)
-                {
-                    Connect();
-                }
-            }
-        }
+        public Dashboard.Room Room { get; set; }
 
+        /// <summary>
+        /// Loaded is raised again when the control's tree is rebuilt (a theme change); the room is
+        /// joined once.
+        /// </summary>
         private void LobbyToLiveRoom_Loaded(object sender, RoutedEventArgs e)
-        {
-            if (room != null)
-            {
-                Connect();
-            }
-        }
-
-        private void Connect()
         {
             if (connectStarted)
             {
@@ -68,12 +53,12 @@ namespace Fennodex.WPF.Transitions
 
             Configuration.ConnectionInfo connectionInfo = Configuration.GetConnectionInfo();
             string profileId = GraphQL.CStringToStringUni(GraphQL.GraphQLClient_GetProfileId(), true);
-            bool isRoomMFA = room.Features.HasFeature(RESTApi.Feature.AllowRequiredRoomMFA);
-            roomName = new MarshallingHelper.UTF8String(room.Name);
+            bool isRoomMFA = Room.Features.HasFeature(RESTApi.Feature.AllowRequiredRoomMFA);
+            roomName = new MarshallingHelper.UTF8String(Room.Name);
 
             int result = LiveRoomInterface.LiveRoom_ConnectToVideoRoom(connectionInfo.HostName, connectionInfo.HostPort,
-                room.Id, roomName.Data, room.IsPublic, room.OwnerId == profileId, isRoomMFA,
-                connectedToRoomCallback, room.Mode == RoomModes.StreamOnly);
+                Room.Id, roomName.Data, Room.IsPublic, Room.OwnerId == profileId, isRoomMFA,
+                connectedToRoomCallback, Room.Mode == RoomModes.StreamOnly);
             Logger.Debug("LiveRoom_ConnectToVideoRoom returned {0}", result);
         }
 
@@ -89,12 +74,12 @@ namespace Fennodex.WPF.Transitions
 
                 if (statusCode == 0)
                 {
-                    Logger.Info("Connected to room {0}, session {1}", room.Id, sessionId);
-                    CustomCommands.EnterRoom.Execute(room, this);
+                    Logger.Info("Connected to room {0}, session {1}", Room.Id, sessionId);
+                    CustomCommands.EnterRoom.Execute(Room, this);
                 }
                 else
                 {
-                    Logger.Error("Could not connect to room {0}, status {1}", room.Id, statusCode);
+                    Logger.Error("Could not connect to room {0}, status {1}", Room.Id, statusCode);
                     CustomCommands.TryExecute(CustomCommands.GoToDashboard, null, this);
                 }
             }));
