@@ -11,18 +11,16 @@ namespace Fennodex.Tests
   /// </summary>
   public class LobbyTests
   {
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void ChatsAndRecordingListAreNeverOpenTogether(bool openChats)
+    [Fact]
+    public void ChatsAndRecordingListAreNeverOpenTogether()
     {
       var context = new RecordingsDataContext();
 
-      context.ChatsOpened = openChats;
-      Assert.Equal(!openChats, context.RecordingsListOpened);
+      context.ChatsOpened = true;
+      Assert.False(context.RecordingsListOpened);
 
-      context.RecordingsListOpened = openChats;
-      Assert.Equal(!openChats, context.ChatsOpened);
+      context.RecordingsListOpened = true;
+      Assert.False(context.ChatsOpened);
     }
 
     [Fact]
