@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Threading;
 using Fennodex.UI.NativeMethods;
 using Fennodex.WPF.Dashboard;
@@ -9,23 +7,18 @@ using Fennodex.WPF.LiveRoom;
 namespace Fennodex.WPF.Integrations
 {
     /// <summary>
-    /// Watches the open windows while the live room is shown and keeps one DaVinci Resolve
-    /// integration popup per DaVinci Resolve window.
+    /// Opens the DaVinci Resolve integration popup while the live room is shown. The live room
+    /// hands it no window, so the window list is read as ScreenshareContext reads it, every 2 s,
+    /// until a window named DaVinci Resolve appears.
     /// </summary>
     public class IntegrationPopupManager
     {
         private const string DaVinciResolveWindowName = "DaVinci Resolve";
 
-        /// <summary>
-        /// Same list sizes as ScreenshareContext's window scan.
-        /// </summary>
-        private const int MaxWindows = 128;
-        private const int MaxNameLength = 1024;
-
         private readonly Room room;
         private readonly StreamingContext streamingContext;
         private readonly DispatcherTimer scanTimer;
-        private readonly Dictionary<int, IntegrationPopup> popups = new Dictionary<int, IntegrationPopup>();
+        private IntegrationPopup popup;
 
         public IntegrationPopupManager(Dispatcher dispatcher, Room room, StreamingContext streamingContext)
         {
@@ -36,50 +29,36 @@ namespace Fennodex.WPF.Integrations
         }
 
         /// <summary>
-        /// Stops watching and closes every integration popup.
+        /// Stops looking and closes the popup.
         /// </summary>
         public void Close()
         {
             scanTimer.Stop();
-            foreach (var popup in popups.Values.ToList())
-            {
-                popup.Close();
-            }
-            popups.Clear();
+            popup?.Close();
         }
 
+        /// <summary>
+        /// Opens the popup for the first DaVinci Resolve window listed; the scan then stops.
+        /// </summary>
         private void ScanTimer_Tick(object sender, EventArgs e)
         {
-            int[] ids = new int[MaxWindows];
-            string[] names = new string[MaxWindows];
-            for (int i = 0; i < MaxWindows; ++i)
+            int[] ids = new int[128];
+            string[] names = new string[128];
+            for (int i = 0; i < names.Length; ++i)
             {
-                names[i] = new string('\0', MaxNameLength);
+                names[i] = new string('\0', 1024);
             }
 
-            int count = WebRTC.WebRTC_WindowNames(ids, names, MaxWindows, MaxNameLength);
-            var found = new HashSet<int>();
+            int count = WebRTC.WebRTC_WindowNames(ids, names, names.Length, 1024);
             for (int i = 0; i < count; ++i)
             {
-                if (names[i] == null || !names[i].Contains(DaVinciResolveWindowName))
+                if (names[i].Contains(DaVinciResolveWindowName))
                 {
-                    continue;
-                }
-
-                found.Add(ids[i]);
-                if (!popups.ContainsKey(ids[i]))
-                {
-                    var popup = new IntegrationPopup(new DaVinciResolveStreamControl(ids[i], names[i], room, streamingContext));
-                    popups.Add(ids[i], popup);
+                    scanTimer.Stop();
+                    popup = new IntegrationPopup(new DaVinciResolveStreamControl(ids[i], names[i], room, streamingContext));
                     popup.Show();
+                    return;
                 }
-            }
-
-            // A popup goes away with its window.
-            foreach (var id in popups.Keys.Where(id => !found.Contains(id)).ToList())
-            {
-                popups[id].Close();
-                popups.Remove(id);
             }
         }
     }
