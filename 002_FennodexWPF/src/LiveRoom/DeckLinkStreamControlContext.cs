@@ -406,7 +406,7 @@ namespace Fennodex.WPF.LiveRoom
         }
         public DeckLinkSDIConfig GetSDIConfig() 
         {
-            return SDIConfigField.Selected?.Value ?? DeckLinkSDIConfig.SingleLink;
+            return SDIConfigField.Selected?.Value ?? DeckLinkSDIConfig.QuadLink;
         }
         public bool GetAllowApproximateGamma() 
         {
