@@ -61,11 +61,6 @@ namespace Fennodex.WPF.LiveRoom
             ShiftioContext.ShiftAppState = ShiftioStreamControlContext.AppState.WaitingForLink;
         }
 
-        private void OpenBrowserButton_Click(object sender, RoutedEventArgs e)
-        {
-            BrowserLauncher.LaunchUrl(ShiftioContext.LoginLink);
-        }
-
         /// <summary>
         /// A media link whose metadata can be read leads to the stream settings.
         /// </summary>
