@@ -619,7 +619,7 @@ namespace Fennodex.WPF.LiveRoom
         private void OnStartedRecordingCallback(long startTime)
         {
             var profile = GraphQL.CStringToStringUni(GraphQL.GraphQLClient_GetProfileId(), true);
-            if (Configuration.Configuration_GetPropertyBoolean(RecordingNotification.ShowNotificationKeyPrefix + profile, out bool show)
+            if (Configuration.Configuration_GetPropertyBoolean("Recordings.Show.Notification." + profile, out bool show)
                 && show == false)
             {
                 return;

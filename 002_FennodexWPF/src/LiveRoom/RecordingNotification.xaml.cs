@@ -12,7 +12,7 @@ namespace Fennodex.WPF.Recordings
     /// </summary>
     public partial class RecordingNotification : UserControl
     {
-        public const string ShowNotificationKeyPrefix = "Recordings.Show.Notification.";
+        private const string ShowNotificationKeyPrefix = "Recordings.Show.Notification.";
 
         private BareDialog parentPopup = null;
 
