@@ -9,14 +9,12 @@ namespace Fennodex.WPF.Transitions
 {
     /// <summary>
     /// Shown between the lobby (or an automatic rejoin) and the live room while the video room
-    /// connection is made. Once loaded, it connects to Room once; when the native side reports
+    /// connection is made. Once loaded, it connects to Room; when the native side reports
     /// back, a status of 0 enters the live room with the room, anything else goes back to the
     /// dashboard.
     /// </summary>
     public partial class LobbyToLiveRoom : UserControl
     {
-        private bool connectStarted = false;
-
         /// <summary>
         /// Kept in a field because native code calls it after LiveRoom_ConnectToVideoRoom returns.
         /// </summary>
@@ -39,18 +37,8 @@ namespace Fennodex.WPF.Transitions
         /// </summary>
         public Dashboard.Room Room { get; set; }
 
-        /// <summary>
-        /// Loaded is raised again when the control's tree is rebuilt (a theme change); the room is
-        /// joined once.
-        /// </summary>
         private void LobbyToLiveRoom_Loaded(object sender, RoutedEventArgs e)
         {
-            if (connectStarted)
-            {
-                return;
-            }
-            connectStarted = true;
-
             Configuration.ConnectionInfo connectionInfo = Configuration.GetConnectionInfo();
             string profileId = GraphQL.CStringToStringUni(GraphQL.GraphQLClient_GetProfileId(), true);
             bool isRoomMFA = Room.Features.HasFeature(RESTApi.Feature.AllowRequiredRoomMFA);
