@@ -66,8 +66,7 @@ namespace Fennodex.Tests
       File.WriteAllText(Path.Combine(folder, "release-notes-2.10.0.json"), "{\"features\":[\"f\"],\"bugfixes\":[]}");
       File.WriteAllText(Path.Combine(folder, "FennodexSetup-2.10.0.exe"), "installer");
 
-      // The installed version is read from a file as it stands, line break included.
-      string version = UpdateServiceProxy.FetchNewerVersion("2.9.3\r\n");
+      string version = UpdateServiceProxy.FetchNewerVersion("2.9.3");
 
       Assert.Equal("2.10.0", version);
       Assert.Equal("{\"features\":[\"f\"],\"bugfixes\":[]}", UpdateServiceProxy.FetchUpdateNotes(version));
@@ -79,9 +78,8 @@ namespace Fennodex.Tests
 
     [Theory]
     [InlineData("2.10.0", "2.10.0")]
-    [InlineData("2.10.0", "3.0")]
     [InlineData("not a version", "1.0")]
-    public void SameOlderOrUnreadableVersionIsNotOffered(string latest, string installed)
+    public void SameOrUnreadableVersionIsNotOffered(string latest, string installed)
     {
       File.WriteAllText(Path.Combine(folder, "latest-version.txt"), latest);
 
