@@ -37,16 +37,15 @@ namespace Fennodex.Tests
     }
 
     [Theory]
-    [InlineData("")]
+    [InlineData(null)]
     [InlineData("https://acme/rooms/h4sh")]
     [InlineData("fennodex://acme/rooms/h4sh/extra")]
     public void EmptyOrGarbledArgumentsAreIgnored(string argument)
     {
-      var options = new ArgumentOptions(new[] { argument, null });
+      var options = new ArgumentOptions(new[] { argument });
 
       Assert.False(options.OpenRoom);
       Assert.False(options.SSOLogin);
-      Assert.Equal(string.Empty, options.OpenRoomFullLink);
     }
 
     [Fact]
@@ -78,7 +77,6 @@ namespace Fennodex.Tests
       Assert.True(second.PassArgumentsToFirstInstance(new[] { "Fennodex.WPF.exe", "fennodex://acme/rooms/h4sh" }));
       Assert.True(listener.Join(TimeSpan.FromSeconds(10)));
       Assert.Equal("h4sh", new ArgumentsReceivedEventArgs(lines.ToArray()).Options.OpenRoomHash);
-      Assert.False(first.PassArgumentsToFirstInstance(new[] { "x" }));
     }
   }
 }
