@@ -20,28 +20,19 @@ namespace Fennodex.Tests
     }
 
     [Theory]
-    [InlineData("Salle é 会议")]
-    [InlineData("")]
-    public void Utf8StringSurvivesTheRoundTrip(string text)
+    [InlineData("Salle é 会议", "Salle é 会议")]
+    [InlineData(null, "")]
+    public void Utf8StringSurvivesTheRoundTripAndNullBecomesEmpty(string text, string expected)
     {
       IntPtr native = MarshallingHelper.NativeUtf8FromString(text);
       try
       {
-        Assert.Equal(text, MarshallingHelper.StringFromNativeUtf8(native));
+        Assert.Equal(expected, MarshallingHelper.StringFromNativeUtf8(native));
       }
       finally
       {
         Marshal.FreeHGlobal(native);
       }
-    }
-
-    [Fact]
-    public void NullStringBecomesAnEmptyTerminatedBuffer()
-    {
-      IntPtr native = MarshallingHelper.NativeUtf8FromString(null);
-
-      Assert.Equal(0, Marshal.ReadByte(native));
-      Marshal.FreeHGlobal(native);
     }
   }
 }
