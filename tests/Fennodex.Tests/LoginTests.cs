@@ -41,7 +41,7 @@ namespace Fennodex.Tests
     [InlineData("not a link")]
     [InlineData("http://app.example.com/rooms/" + Guid1)]
     [InlineData("https://app.example.com/rooms/not-a-guid")]
-    [InlineData("https://app.example.com/rooms/" + Guid1 + "/extra")]
+    [InlineData("https://app.example.com")]
     [InlineData("https://app.example.com/other/" + Guid1)]
     [InlineData("https://app.example.com/accept_special_invite/" + Guid1 + "?roomId=nope")]
     public void MalformedLinksAreInvalid(string link)
