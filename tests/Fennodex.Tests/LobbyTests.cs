@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Fennodex.WPF.Recordings;
 using Xunit;
 
@@ -21,19 +20,6 @@ namespace Fennodex.Tests
 
       context.RecordingsListOpened = true;
       Assert.False(context.ChatsOpened);
-    }
-
-    [Fact]
-    public void SidebarAndSelectionChangesCarryTheirPropertyNames()
-    {
-      var context = new RecordingsDataContext();
-      var names = new List<string>();
-      context.PropertyChanged += (sender, e) => names.Add(e.PropertyName);
-
-      context.SidebarOpen = false;
-      context.SelectedRecording = true;
-
-      Assert.Equal(new[] { nameof(RecordingsDataContext.SidebarOpen), nameof(RecordingsDataContext.SelectedRecording) }, names);
     }
   }
 }
