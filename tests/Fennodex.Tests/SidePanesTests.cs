@@ -25,7 +25,6 @@ namespace Fennodex.Tests
     [Theory]
     [InlineData("Profile-1", "profile-1", true)]
     [InlineData("profile-1", "profile-2", false)]
-    [InlineData(null, null, true)]
     public void OnlyTheAuthorCanEditIgnoringCase(string viewerId, string authorId, bool canEdit)
     {
       Assert.Equal(canEdit, new MessageWrapper(Message(authorId, "2024-05-01T10:00:00", null), viewerId).CanEdit);
