@@ -44,7 +44,7 @@ namespace Fennodex.WPF
                     }
 
                     // Fennodex SSO login callback is of the form: fennodex://sso?code=<code>
-                    if (uri.Segments.Length == 2 && uri.Segments[1] == "sso")
+                    if ((uri.Host == "sso" && uri.Segments.Length <= 1) || (uri.Segments.Length == 2 && uri.Segments[1] == "sso"))
                     {
                         // Only the flag is recorded; the code in the query is not read here.
                         ssoLogin = true;
