@@ -54,7 +54,7 @@ namespace Fennodex.WPF
                         continue;
                     }
 
-                    if (result.Segments.Length == 2 && result.Segments[1] == "sso")
+                    if ((result.Host == "sso" && result.Segments.Length <= 1) || (result.Segments.Length == 2 && result.Segments[1] == "sso"))
                     {
                         ssoLogin = true;
                         continue;
