@@ -237,6 +237,11 @@ namespace Fennodex.WPF.Chat
                 }
                 catch (Exception ex)
                 {
+                    dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        ShowInputSpinner = false;
+                        ShowContentSpinner = false;
+                    }));
                     onFailure(ex);
                 }
             });
@@ -279,8 +284,6 @@ namespace Fennodex.WPF.Chat
                     onFailure: ex =>
                     {
                         Logger.Error("Error updating chat message: {0}", ex);
-                        ActiveMessageId = string.Empty;
-                        ActiveMessageText = string.Empty;
                     }
                 );
             }
@@ -353,11 +356,11 @@ namespace Fennodex.WPF.Chat
         private void OnMessageCreated(ChatMessage message)
         {
             messages.Add(new MessageWrapper(message, profileId));
-            ActiveMessageId = string.Empty;
             // The draft is cleared only for the current profile's own messages, so an incoming
             // message from someone else keeps what the user is typing.
             if (message.profileId == profileId)
             {
+                ActiveMessageId = string.Empty;
                 ActiveMessageText = string.Empty;
             }
 
@@ -381,9 +384,9 @@ namespace Fennodex.WPF.Chat
                 }
             }
 
-            ActiveMessageId = string.Empty;
             if (message.profileId == profileId)
             {
+                ActiveMessageId = string.Empty;
                 ActiveMessageText = string.Empty;
             }
 
@@ -408,6 +411,7 @@ namespace Fennodex.WPF.Chat
             if (!success)
             {
                 Logger.Error("Failed to clear chat.");
+                ShowContentSpinner = false;
                 return;
             }
 
