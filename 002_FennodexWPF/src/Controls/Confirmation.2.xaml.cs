@@ -40,14 +40,17 @@ namespace Fennodex.WPF.Controls
             BareDialog popup = new BareDialog();
 
             Confirmation selector = new Confirmation(message, yesText, noText);
+            bool answered = false;
 
             selector.Confirmed += (sender, e) =>
             {
+                answered = true;
                 popup.IsOpen = false;
             };
 
             selector.Canceled += (sender, e) =>
             {
+                answered = true;
                 popup.IsOpen = false;
             };
           
@@ -63,11 +66,13 @@ namespace Fennodex.WPF.Controls
                 }
             };
 
-            // Canceled is raised on every close, including after Confirmed, so handlers can see
-            // both events.
+            // Canceled is raised when the popup closes without either button having been used.
             popup.Closed += (_s, _e) =>
             {
-                selector.Canceled(selector, EventArgs.Empty);
+                if (!answered)
+                {
+                    selector.Canceled(selector, EventArgs.Empty);
+                }
             };
 
             popup.MainGrid.Children.Add(selector);

@@ -56,14 +56,17 @@ namespace Fennodex.WPF.Controls
             // after these, because they subscribe later.
             BareDialog popup = new BareDialog();
             Confirmation selector = new Confirmation(message, yesText, noText);
+            bool answered = false;
 
             selector.Confirmed += (sender, e) =>
             {
+                answered = true;
                 popup.IsOpen = false;
             };
 
             selector.Canceled += (sender, e) =>
             {
+                answered = true;
                 popup.IsOpen = false;
             };
 
@@ -79,10 +82,13 @@ namespace Fennodex.WPF.Controls
                 }
             };
 
-            // Raises Canceled on every close of the popup, whatever closed it.
+            // Raises Canceled when the popup closes without either button having been used.
             popup.Closed += (_s, _e) =>
             {
-                selector.Canceled.Invoke(selector, EventArgs.Empty);
+                if (!answered)
+                {
+                    selector.Canceled.Invoke(selector, EventArgs.Empty);
+                }
             };
 
             popup.MainGrid.Children.Add(selector);
