@@ -48,13 +48,16 @@ namespace Fennodex.WPF.Controls
             BareDialog popup = new BareDialog();
 
             ConfirmationRedesigned selector = new ConfirmationRedesigned(message, yesText, noText);
+            bool answered = false;
             selector.Confirmed += (sender, e) =>
             {
+                answered = true;
                 popup.IsOpen = false;
             };
 
             selector.Canceled += (sender, e) =>
             {
+                answered = true;
                 popup.IsOpen = false;
             };
 
@@ -70,7 +73,10 @@ namespace Fennodex.WPF.Controls
 
             popup.Closed += (_s, _e) =>
             {
-                selector.Canceled(selector, EventArgs.Empty);
+                if (!answered)
+                {
+                    selector.Canceled(selector, EventArgs.Empty);
+                }
             };
 
             // Set before returning so callers can use CloseOnClickOut and AutoCloseAfter on the

@@ -75,14 +75,17 @@ namespace Fennodex.WPF.Controls
         {
             BareDialog popup = new BareDialog();
             ConfirmationRedesigned selector = new ConfirmationRedesigned(message, yesText, noText);
+            bool decided = false;
 
             selector.Confirmed += (sender, e) =>
             {
+                decided = true;
                 popup.IsOpen = false;
             };
 
             selector.Canceled += (sender, e) =>
             {
+                decided = true;
                 popup.IsOpen = false;
             };
 
@@ -98,7 +101,10 @@ namespace Fennodex.WPF.Controls
 
             popup.Closed += (_s, _e) =>
             {
-                selector.Canceled.Invoke(selector, EventArgs.Empty);
+                if (!decided)
+                {
+                    selector.Canceled?.Invoke(selector, EventArgs.Empty);
+                }
             };
 
             // Must be set before the caller gets the control back, because CloseOnClickOut and the
