@@ -23,8 +23,7 @@ namespace Fennodex.WPF.Controls
 		public PasswordInput()
 		{
 			this.InitializeComponent();
-			// The focus handlers read Error.Length, so Error starts as an empty string. This also
-			// raises ErrorValueChanged once.
+			// Error starts as an empty string. This also raises ErrorValueChanged once.
 			this.Error = "";
 		}
 
@@ -111,6 +110,7 @@ namespace Fennodex.WPF.Controls
 			// These brushes are read here, so Error changes made before Loaded see them unset.
 			this.fadeGrayBorderBrush = this.FindResource("FennodexFadeGray") as SolidColorBrush;
 			this.orangeBorderBrush = this.FindResource("FennodexOrange") as SolidColorBrush;
+			this.OnErrorChanged();
 		}
 
 		private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
@@ -127,12 +127,12 @@ namespace Fennodex.WPF.Controls
 		/// </summary>
 		private void Password_GotFocus(object sender, RoutedEventArgs e)
 		{
-			(this.FindName("InputBorder") as Border).BorderBrush = this.Error.Length == 0 ? whiteBorderBrush : this.orangeBorderBrush;
+			(this.FindName("InputBorder") as Border).BorderBrush = string.IsNullOrEmpty(this.Error) ? whiteBorderBrush : this.orangeBorderBrush;
 		}
 
 		private void Password_LostFocus(object sender, RoutedEventArgs e)
 		{
-			(this.FindName("InputBorder") as Border).BorderBrush = this.Error.Length == 0 ? this.fadeGrayBorderBrush : this.orangeBorderBrush;
+			(this.FindName("InputBorder") as Border).BorderBrush = string.IsNullOrEmpty(this.Error) ? this.fadeGrayBorderBrush : this.orangeBorderBrush;
 		}
 	}
 }

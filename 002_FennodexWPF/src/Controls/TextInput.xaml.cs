@@ -46,8 +46,7 @@ namespace Fennodex.WPF.Controls
             fadeGrayBorderBrush = this.FindResource("FennodexFadeGray") as SolidColorBrush;
             orangeBorderBrush = this.FindResource("FennodexOrange") as SolidColorBrush;
 
-            // The focus handlers read Error.Length, so Error must never be null; it starts empty.
-            // Setting it also applies the initial unfocused border.
+            // Error starts empty. Setting it also applies the initial unfocused border.
             this.Error = "";
             // Set on the field directly so that no label animation runs at construction, since the
             // box starts empty.
@@ -189,17 +188,14 @@ namespace Fennodex.WPF.Controls
             WordCount.Text = $"{((TextBox)sender).Text.Length}/{MaxLength}";
         }
 
-        /// <summary>
-        /// Assumes Error is non-null, which holds unless it is set to null from outside.
-        /// </summary>
         private void ActualInput_GotFocus(object sender, RoutedEventArgs e)
         {
-            (this.FindName("InputBorder") as Border).BorderBrush = Error.Length == 0 ? whiteBorderBrush : orangeBorderBrush;
+            (this.FindName("InputBorder") as Border).BorderBrush = string.IsNullOrEmpty(Error) ? whiteBorderBrush : orangeBorderBrush;
         }
 
         private void ActualInput_LostFocus(object sender, RoutedEventArgs e)
         {
-            (this.FindName("InputBorder") as Border).BorderBrush = Error.Length == 0 ? fadeGrayBorderBrush : orangeBorderBrush;
+            (this.FindName("InputBorder") as Border).BorderBrush = string.IsNullOrEmpty(Error) ? fadeGrayBorderBrush : orangeBorderBrush;
         }
         
         private void ActualInput_PreviewMouseDown(object sender, MouseButtonEventArgs e)
