@@ -180,7 +180,8 @@ namespace Fennodex.WPF.Controls
         {
             RefreshStoryboards();
             FrameworkElement content = Content as FrameworkElement;
-            content.Visibility = this.IsOpen ? Visibility.Visible : Visibility.Collapsed;
+            if (this.IsOpen)
+                content.Visibility = Visibility.Visible;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
