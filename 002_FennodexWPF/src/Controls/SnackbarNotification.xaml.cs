@@ -28,7 +28,11 @@ namespace Fennodex.WPF.Controls
 
             // Leaves a 100 px margin and caps the width at 750. A 1000 px parent gives 750, a 600
             // px parent gives 500, and the 200 fallback gives 100.
-            Width = Math.Min(SnackbarMaxWidth, parentWidth - 100);
+            Width = Math.Max(0, Math.Min(SnackbarMaxWidth, parentWidth - 100));
+            if (parent == null)
+            {
+                return;
+            }
 
             PlacementTarget = parent;
             // Absolute placement uses screen coordinates, so the parent's Left is added to centre
