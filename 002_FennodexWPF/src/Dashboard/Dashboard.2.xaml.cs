@@ -467,7 +467,14 @@ namespace Fennodex.WPF.Dashboard
             this.joinTask = StopReloadDashboardTimer().ContinueWith((Task task) =>
             {
                 //Wait for the task to finish.
-                task.Wait();
+                try
+                {
+                    task.Wait();
+                }
+                catch (AggregateException)
+                {
+                    // The last refresh ended in error; the join still goes ahead.
+                }
 
                 Logger.Info("Stopped updating dashboard");
 
