@@ -779,24 +779,44 @@ namespace Fennodex.WPF.LiveRoom
         // runs in the other (non-dispatcher) thread
         private void GenerateSpecialInvite_Run(object _sender, DoWorkEventArgs eventArgs)
         {
-            // ctx comes from the worker argument; both callers pass a RoomAccessContext.
-            var ctx = eventArgs.Argument as RoomAccessContext;
-            // It gets generated once even if called multiple times
-            ctx.GenerateRoomInvite();
+            try
+            {
+                // ctx comes from the worker argument; both callers pass a RoomAccessContext.
+                var ctx = eventArgs.Argument as RoomAccessContext;
+                // It gets generated once even if called multiple times
+                ctx.GenerateRoomInvite();
+            }
+            catch (Exception e)
+            {
+                ShowInviteError(e);
+            }
         }
 
         // runs in the other (non-dispatcher) thread
         private void ActivateSpecialInvite_Run(object _sender, DoWorkEventArgs eventArgs)
         {
-            var ctx = eventArgs.Argument as RoomAccessContext;
-            ctx.ActivateRoomInvite();
-
-            // RunWorkerAsync throws InvalidOperationException while the worker is busy, hence the
-            // check. A fresh generation follows each activation unless one is already running.
-            if (!generateSpecialInviteBackgroundWorker.IsBusy)
+            try
             {
-                generateSpecialInviteBackgroundWorker.RunWorkerAsync(ctx);
+                var ctx = eventArgs.Argument as RoomAccessContext;
+                ctx.ActivateRoomInvite();
+
+                // RunWorkerAsync throws InvalidOperationException while the worker is busy, hence the
+                // check. A fresh generation follows each activation unless one is already running.
+                if (!generateSpecialInviteBackgroundWorker.IsBusy)
+                {
+                    generateSpecialInviteBackgroundWorker.RunWorkerAsync(ctx);
+                }
             }
+            catch (Exception e)
+            {
+                ShowInviteError(e);
+            }
+        }
+
+        private void ShowInviteError(Exception e)
+        {
+            Logger.Error(e.ToString());
+            Dispatcher.BeginInvoke((Action) (() => ToastPopup.Error(RoomAccessResources.InviteError, seconds: 3)));
         }
 
         private void CopySpecialInviteLink()

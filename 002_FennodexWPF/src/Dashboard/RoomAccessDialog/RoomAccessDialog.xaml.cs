@@ -260,19 +260,41 @@ namespace Fennodex.WPF.Dashboard.RoomAccessDialog
 
         private void GenerateSpecialInvite_Run(object _sender, DoWorkEventArgs eventArgs)
         {
-            var roomContext = eventArgs.Argument as RoomAccessContext;
-            roomContext.GenerateRoomInvite();
+            try
+            {
+                var roomContext = eventArgs.Argument as RoomAccessContext;
+                roomContext.GenerateRoomInvite();
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e.ToString());
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    ShowErrorPopupMessage(RoomAccessResources.InviteError, 3);
+                }));
+            }
         }
 
         private void ActivateSpecialInvite_Run(object _sender, DoWorkEventArgs eventArgs)
         {
-            var roomContext = eventArgs.Argument as RoomAccessContext;
-            roomContext.ActivateRoomInvite();
-            // A new code is requested once activation has been started. This is skipped while a
-            // generation is still running.
-            if(!generateSpecialInviteBackgroundWorker.IsBusy)
+            try
             {
-                generateSpecialInviteBackgroundWorker.RunWorkerAsync(roomContext);
+                var roomContext = eventArgs.Argument as RoomAccessContext;
+                roomContext.ActivateRoomInvite();
+                // A new code is requested once activation has been started. This is skipped while a
+                // generation is still running.
+                if(!generateSpecialInviteBackgroundWorker.IsBusy)
+                {
+                    generateSpecialInviteBackgroundWorker.RunWorkerAsync(roomContext);
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e.ToString());
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    ShowErrorPopupMessage(RoomAccessResources.InviteError, 3);
+                }));
             }
         }
 
