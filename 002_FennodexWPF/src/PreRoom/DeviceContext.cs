@@ -604,7 +604,7 @@ namespace Fennodex.WPF.PreRoom
         /// <summary>
         /// Enumerates from 0 until the native side returns NotFound. An ignored index is skipped
         /// but still consumed, so each entry keeps its native index. Names are read into a 256-char
-        /// buffer with trailing NULs trimmed.
+        /// buffer, which is reused, so each name is cut at its first NUL.
         /// </summary>
         List<AvailableDevice> BuildCollection(Func<int, char[], int> iterator, List<int> ignoreList = null)
         {
@@ -615,7 +615,7 @@ namespace Fennodex.WPF.PreRoom
             {
                 if (ignoreList == null || !ignoreList.Contains(index))
                 {
-                    collection.Add(new AvailableDevice(index, new string(name).TrimEnd('\0')));
+                    collection.Add(new AvailableDevice(index, new string(name).Split('\0')[0]));
                 }
                 index++;
             }
@@ -633,7 +633,7 @@ namespace Fennodex.WPF.PreRoom
             int index = 0;
             while(iterator(index, name, id) != (int)Fennodex.UI.NativeMethods.WebRTCStatus.eWebRTC_Status_NotFound) {
                 if (ignoreList == null || !ignoreList.Contains(index))  {
-                    collection.Add(new AvailableDevice(index, new string(name).TrimEnd('\0'), new string(id).TrimEnd('\0')));
+                    collection.Add(new AvailableDevice(index, new string(name).Split('\0')[0], new string(id).Split('\0')[0]));
                 }
                 index++;
             }

@@ -121,7 +121,8 @@ namespace Fennodex.UI.NativeMethods
             var hostPort = GetPropertyString("HostPort", "443");
             // HostNameSubDomain is the text before the first dot. For example,
             // "app.streamhost.example" gives "app".
-            var hostNameSubDomain = hostName.Substring(0, hostName.IndexOf("."));
+            var dotIndex = hostName.IndexOf(".");
+            var hostNameSubDomain = dotIndex < 0 ? hostName : hostName.Substring(0, dotIndex);
             return new ConnectionInfo
             {
                 Email = loggedEmail,
@@ -1070,9 +1071,9 @@ namespace Fennodex.UI.NativeMethods
                 while (-1 != callback.Invoke(++index, name))
                 {
                     // new string(char[]) keeps the whole 256-char buffer, nul padding included, so
-                    // the padding is trimmed before comparing. The comparison is exact and
+                    // only the text before the first nul is compared. The comparison is exact and
                     // case-sensitive.
-                    if (String.Equals(compareName, new string(name).TrimEnd('\0')))
+                    if (String.Equals(compareName, new string(name).Split('\0')[0]))
                     {
                         return index;
                     }
@@ -1120,8 +1121,8 @@ namespace Fennodex.UI.NativeMethods
                 {
                     // A stored value matches either the device's display name or its GUID string,
                     // so a device saved by GUID is still found if its name changes.
-                    if (String.Equals(compareName, new string(name).TrimEnd('\0')) ||
-                        String.Equals(compareName, new string(guid).TrimEnd('\0')))
+                    if (String.Equals(compareName, new string(name).Split('\0')[0]) ||
+                        String.Equals(compareName, new string(guid).Split('\0')[0]))
                     {
                         return index;
                     }
