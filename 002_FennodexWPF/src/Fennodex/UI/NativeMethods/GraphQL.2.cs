@@ -803,7 +803,7 @@ namespace Fennodex.UI.NativeMethods
                     }
                 }
 
-                GraphQLClient_ChatPageDealloc(page);
+                GraphQLClient_NotesPageDealloc(page);
                 return messages.ToArray();
             }
 
