@@ -654,7 +654,7 @@ namespace Fennodex.UI.NativeMethods
                         notes.Add(note);
                     }
                 }
-                GraphQLClient_ChatPageDealloc(page);
+                GraphQLClient_NotesPageDealloc(page);
                 return notes.ToArray();
             }
 
