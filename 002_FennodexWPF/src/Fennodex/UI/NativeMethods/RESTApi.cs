@@ -385,7 +385,12 @@ namespace Fennodex.UI.NativeMethods
             /// </summary>
             public StatusCode Status
             {
-                get { return RESTApi_ResponseGetStatus(_response); }
+                get
+                {
+                    StatusCode status = RESTApi_ResponseGetStatus(_response);
+                    System.GC.KeepAlive(this);
+                    return status;
+                }
             }
 
             public string Error
@@ -533,7 +538,7 @@ namespace Fennodex.UI.NativeMethods
                 // when the constructor returns.
                 for (int i = RESTApi_CreditsResponseGetCreditsLength(_response), j = 0; j < i; j++)
                 {
-                    credits.Add(new Credit(RESTApi_CreditsResponseGetCreditsAt(_response, j)));
+                    credits.Add(new Credit(RESTApi_CreditsResponseGetCreditsAt(_response, j)) { _owner = this });
                 }
             }
             /// <summary>
@@ -553,7 +558,7 @@ namespace Fennodex.UI.NativeMethods
             /// </summary>
             public RoomResponse(System.IntPtr response) : base(response)
             {
-                Room = new Room(RESTApi_RoomResponseGetRoom(_response));
+                Room = new Room(RESTApi_RoomResponseGetRoom(_response)) { _owner = this };
             }
             public Room Room { get; }
         }
@@ -587,12 +592,13 @@ namespace Fennodex.UI.NativeMethods
         }
 
         /// <summary>
-        /// Holds only the raw pointer handed out by the response and keeps no reference to the
+        /// Holds the raw pointer handed out by the response and a reference to the owning
         /// CreditsResponse. It has no finalizer, so it never releases anything itself.
         /// </summary>
         public class Credit
         {
             protected readonly System.IntPtr _credit;
+            internal Response _owner;
 
             [DllImport("Fennodex.RESTfulAPI.dll", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.BStr)]
@@ -621,12 +627,13 @@ namespace Fennodex.UI.NativeMethods
         }
 
         /// <summary>
-        /// Holds only the raw pointer handed out by RoomResponse and keeps no reference to it. It
+        /// Holds the raw pointer handed out by RoomResponse and a reference to it. It
         /// has no finalizer and releases nothing.
         /// </summary>
         public class Room
         {
             protected readonly System.IntPtr _room;
+            internal Response _owner;
 
             [DllImport("Fennodex.RESTfulAPI.dll", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.BStr)]
