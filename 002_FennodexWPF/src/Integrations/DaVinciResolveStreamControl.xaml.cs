@@ -257,6 +257,10 @@ public partial class DaVinciResolveStreamControl : UserControl
 
         // The DeckLink entry is offered in the submenu only while at least one device is listed.
         DeckLinkStreamOption.Visibility = devicesAvailable ? Visibility.Visible : Visibility.Collapsed;
+        if (IntegrationContext!.SelectedStreamType == DaVinciResolveIntegrationContext.StreamType.DeckLink)
+        {
+            StartStreamButton.IsEnabled = devicesAvailable;
+        }
     }
 
     private void OnDeckLinkConfigUpdated()
