@@ -316,6 +316,8 @@ namespace Fennodex.WPF.LiveRoom
             dialog.Filter = "fennodex filestream (*.ecc-decklink)|*.ecc-decklink";
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
+                var colorspace = DeckLinkContext.GetColorspace();
+                colorspace.Matrix = DeckLinkPreviewControl.PreviewContext.YUVMatrix.ValueOr(ColorSpaceMatrix.BT709);
                 NativeStreamDeckLinkConfiguration.Save(
                                                        DeckLinkContext.GetDeviceId(),
                                                        DeckLinkContext.GetDeviceName(),
@@ -323,7 +325,7 @@ namespace Fennodex.WPF.LiveRoom
                                                        DeckLinkContext.GetConnectionType(),
                                                        DeckLinkContext.GetDisplayMode(),
                                                        DeckLinkContext.GetPixelFormat(),
-                                                       DeckLinkContext.GetColorspace(),
+                                                       colorspace,
                                                        DeckLinkContext.GetAllowApproximateGamma(),
                                                        DeckLinkContext.GetEnablePixelWeaveScaling(),
                                                        DeckLinkContext.GetAudioChannelLayout(),

@@ -338,6 +338,8 @@ namespace Fennodex.WPF.LiveRoom
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // Store configuration in the chosen file
+                var colorspace = this.DeviceContext.GetSelectedColorspace();
+                colorspace.Matrix = this.DeviceStreamPreview.PreviewContext.YUVMatrix.ValueOr(ColorSpaceMatrix.BT709);
                 var deviceConfig = new NativeStreamDeviceConfiguration(LiveRoomInterface.DeviceSelectionType.Elgato);
                 deviceConfig.Save(
                     this.DeviceContext.GetSelectedCameraName(),
@@ -346,7 +348,7 @@ namespace Fennodex.WPF.LiveRoom
                     this.DeviceContext.GetSelectedDeviceBitRate(),
                     this.DeviceContext.GetSelectedDeviceFrameRate(),
                     this.DeviceContext.GetSelectedPixelFormat(),
-                    this.DeviceContext.GetSelectedColorspace(),
+                    colorspace,
                     this.DeviceContext.GetSelectedAudioChannelLayout(),
                     dlg.FileName
                 );
