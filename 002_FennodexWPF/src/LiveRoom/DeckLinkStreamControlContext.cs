@@ -443,6 +443,7 @@ namespace Fennodex.WPF.LiveRoom
             PixelFormatField.SetSelected(pixelFormat);
             SDIConfigField.SetSelected(sdiConfig);
             ColorspaceField.SetSelected(colorSpace);
+            ColorSpaceRangeField.SetSelected(colorSpace.Range);
             AudioChannelLayoutField.SetSelected(audioChannelLayout);
             // Writing the backing fields raises PropertyChanged, but unlike the property setters
             // it does not raise ConfigurationFieldChanged.
@@ -465,6 +466,7 @@ namespace Fennodex.WPF.LiveRoom
                 // When setting a custom bitrate, we don't want the one calculated (based on display mode and resolution)
                 // to override it so we update the bitrate value manually
                 defaultBitRate = inBitRate / 1000;
+                avoidOverrideConfigBitrate = false;
                 BitRate = DefaultBitRate;
                 avoidOverrideConfigBitrate = inAvoidOverrideConfigBitrate;
             }
