@@ -31,6 +31,11 @@ namespace Fennodex.WPF.LiveRoom
         private bool result = false;
 
         /// <summary>
+        /// Set by StartStream once device capture has started, just before the popup closes.
+        /// </summary>
+        private bool started = false;
+
+        /// <summary>
         /// The stored AnyDevice configuration is applied before InitializeComponent, so the
         /// controls first bind to the remembered choices.
         /// </summary>
@@ -92,7 +97,6 @@ namespace Fennodex.WPF.LiveRoom
                     else
                     {
                         StartStream(selector, popup);
-                        streamingContext.IsNativeStreamRunning = true;
                     }
                 }
                 else
@@ -101,10 +105,12 @@ namespace Fennodex.WPF.LiveRoom
                 }
             });
 
-            // Detaches the outcome handler once the popup has closed.
+            // Detaches the outcome handler once the popup has closed, and marks the stream as
+            // running if capture was started.
             var onClosed = new EventHandler((sender, e) =>
             {
                 selector.SavedOrCancelled -= onSavedOrCancelled;
+                if (selector.started) streamingContext.IsNativeStreamRunning = true;
             });
 
             selector.SavedOrCancelled += onSavedOrCancelled;
@@ -178,6 +184,7 @@ namespace Fennodex.WPF.LiveRoom
                     );
 
                     // Close popup
+                    selector.started = true;
                     popup.Close();
                 };
             }
@@ -215,6 +222,7 @@ namespace Fennodex.WPF.LiveRoom
 
 
                 // Close popup
+                selector.started = true;
                 popup.Close();
             }
         }

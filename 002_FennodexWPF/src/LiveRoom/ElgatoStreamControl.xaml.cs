@@ -31,6 +31,11 @@ namespace Fennodex.WPF.LiveRoom
         private bool result = false;
 
         /// <summary>
+        /// Set by StartStream once device capture has started, just before the popup closes.
+        /// </summary>
+        private bool started = false;
+
+        /// <summary>
         /// The stored Elgato configuration, kept apart from the AnyDevice one, is applied before
         /// InitializeComponent so the controls bind to it first.
         /// </summary>
@@ -87,7 +92,6 @@ namespace Fennodex.WPF.LiveRoom
                     else
                     {
                         StartStream(selector, popup);
-                        streamingContext.IsNativeStreamRunning = true;
                     }
                 }
                 else
@@ -96,10 +100,12 @@ namespace Fennodex.WPF.LiveRoom
                 }
             });
 
-            // Detaches the outcome handler when the popup closes.
+            // Detaches the outcome handler when the popup closes, and marks the stream as running
+            // if capture was started.
             var onClosed = new EventHandler((sender, e) =>
             {
                 selector.SavedOrCancelled -= onSavedOrCancelled;
+                if (selector.started) streamingContext.IsNativeStreamRunning = true;
             });
 
             selector.SavedOrCancelled += onSavedOrCancelled;
@@ -174,6 +180,7 @@ namespace Fennodex.WPF.LiveRoom
                     );
 
                     // Close popup
+                    selector.started = true;
                     popup.Close();
                 };
             }
@@ -218,6 +225,7 @@ namespace Fennodex.WPF.LiveRoom
 
 
                 // Close popup
+                selector.started = true;
                 popup.Close();
             }
         }
