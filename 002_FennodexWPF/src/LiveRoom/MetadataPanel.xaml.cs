@@ -66,11 +66,21 @@ namespace Fennodex.WPF.LiveRoom
                 Owner = main;
                 // Closing the main window closes this panel, which also ends its metadata
                 // subscription.
-                main.Closed += (sender, args) => Close();
+                EventHandler onMainClosed = (sender, args) => Close();
+                main.Closed += onMainClosed;
 
-                main.LocationChanged += (sender, args) => { UpdatePosition(); };
+                EventHandler onMainLocationChanged = (sender, args) => { UpdatePosition(); };
+                main.LocationChanged += onMainLocationChanged;
 
-                main.SizeChanged += (sender, args) => { UpdatePosition(); };
+                SizeChangedEventHandler onMainSizeChanged = (sender, args) => { UpdatePosition(); };
+                main.SizeChanged += onMainSizeChanged;
+
+                Closed += (sender, args) =>
+                {
+                    main.Closed -= onMainClosed;
+                    main.LocationChanged -= onMainLocationChanged;
+                    main.SizeChanged -= onMainSizeChanged;
+                };
             }
         }
 
