@@ -71,6 +71,8 @@ namespace Fennodex.WPF.LiveRoom
             {
                 selectionType = value;
                 OnPropertyChanged("SelectionType");
+                OnPropertyChanged("IsLocalFileSelection");
+                OnPropertyChanged("IsURLSelection");
             }
         }
 
@@ -119,7 +121,7 @@ namespace Fennodex.WPF.LiveRoom
             bool hardwareAccelerationAvailable;
             if (!LiveRoom_NativeStreamFileGetMetadata(filename, out w, out h, out fps, out bestPixelFormat, out sampleRate, out channelLayout, out colorSpace, out hardwareAccelerationAvailable))
             {
-                fileNameWasChecked = true;
+                fileNameWasChecked = false;
                 if (showErrorToastOnFail)
                 {
                     // Invoke is synchronous, so UI-bound state is written on the dispatcher thread
