@@ -90,6 +90,7 @@ namespace Fennodex.WPF.Login
                 string roomHash = GuestLoginInfo.RoomHash;
                 string specialInviteId = GuestLoginInfo.SpecialInviteId;
                 string roomId = GuestLoginInfo.RoomId;
+                GuestLoginContext guestLoginContext = GuestLoginInfo;
 
                 Thread preLoginThread = new Thread(() =>
                 {
@@ -104,14 +105,14 @@ namespace Fennodex.WPF.Login
                         // it succeeds, further Continue clicks are ignored.
                         if (!JoinRoom.JoinWithHash(roomHash))
                         {
-                            GuestLoginInfo.Processing = false;
+                            guestLoginContext.Processing = false;
                         }
                     }
                     else
                     {
                         if (!JoinRoom.JoinWithSpecialInvite(specialInviteId, roomId))
                         {
-                            GuestLoginInfo.Processing = false;
+                            guestLoginContext.Processing = false;
                         }
                     }
                 });
