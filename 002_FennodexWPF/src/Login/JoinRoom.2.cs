@@ -240,8 +240,10 @@ namespace Fennodex.WPF.Login
             bool joinWithInvite = !String.IsNullOrEmpty(specialInviteId) && !String.IsNullOrEmpty(roomId);
 
             joinThread?.Join();
-            joinThread = new Thread(async () =>
+            joinThread = new Thread(() =>
             {
+                try
+                {
                 bool isLoggedIn = RESTApi.BackendAPI_IsLoggedIn();
 
                 if (joinWithInvite)
@@ -250,7 +252,7 @@ namespace Fennodex.WPF.Login
 
                     // Validation comes before the login check, so an invalid invite shows the
                     // invite error whatever the login state.
-                    var validateResponse = await RESTApi.ValidateSpecialInvite(roomId, specialInviteId);
+                    var validateResponse = RESTApi.ValidateSpecialInvite(roomId, specialInviteId).Result;
                     if (!validateResponse.Valid)
                     {
                         GoToInvalidInviteError();
@@ -264,7 +266,7 @@ namespace Fennodex.WPF.Login
                         return;
                     }
 
-                    var acceptResponse = await RESTApi.AcceptSpecialInvite(roomId, specialInviteId);
+                    var acceptResponse = RESTApi.AcceptSpecialInvite(roomId, specialInviteId).Result;
                     if (!acceptResponse.IsAccepted)
                     {
                         GoToInvalidInviteError();
@@ -276,7 +278,7 @@ namespace Fennodex.WPF.Login
                 }
 
                 var roomAccessResponse = RESTApi.GetRoomAccessByHash(roomHash).Result;
-                await Application.Current.Dispatcher.BeginInvoke(
+                Application.Current.Dispatcher.BeginInvoke(
                     DispatcherPriority.Normal,
                     new Action(() =>
                     {
@@ -348,6 +350,12 @@ namespace Fennodex.WPF.Login
                             GoToUnexpectedError();
                         }
                     }));
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Error while trying to open room from link: " + ex.Message);
+                    GoToUnexpectedError();
+                }
             });
             joinThread.Start();
             // Returns before any network call has completed.

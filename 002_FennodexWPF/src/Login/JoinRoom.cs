@@ -179,138 +179,152 @@ namespace Fennodex.WPF.Login
             // incomplete await, and the rest continues on pool threads.
             Thread thread = new Thread(async () =>
             {
-                // Parallel permissions check that must be done before continuing to be joining room.
-                var permissionsTask = RESTApi.RefreshPermissions();
-
-                GraphQL.GraphQLClient_RefreshLoginState();
-                bool isLoggedIn = GraphQL.GraphQLClient_IsLoggedIn();
-                bool canJoinRoom = false;
-                IntPtr authRoomViewPtr = IntPtr.Zero;
-                bool unauthRoomView = false;
-                RESTApi.RoomAuthorizationResponse roomAuthResponse = null;
-
-                // The invite is checked before the signed-in split, so an invalid invite stops
-                // both guests and members before any room lookup.
-                if (joinWithInvite)
+                try
                 {
-                    RESTApi.ValidateSpecialInviteResponse response = await RESTApi.ValidateSpecialInvite(roomId, specialInviteId);
-                    if (!response.Valid)
-                    {
-                        GoToInvalidInviteError();
-                        return;
-                    }
-                }
+                    // Parallel permissions check that must be done before continuing to be joining room.
+                    var permissionsTask = RESTApi.RefreshPermissions();
 
-                if (isLoggedIn)
-                {
+                    GraphQL.GraphQLClient_RefreshLoginState();
+                    bool isLoggedIn = GraphQL.GraphQLClient_IsLoggedIn();
+                    bool canJoinRoom = false;
+                    IntPtr authRoomViewPtr = IntPtr.Zero;
+                    bool unauthRoomView = false;
+                    RESTApi.RoomAuthorizationResponse roomAuthResponse = null;
+
+                    // The invite is checked before the signed-in split, so an invalid invite stops
+                    // both guests and members before any room lookup.
                     if (joinWithInvite)
                     {
-                        RESTApi.AcceptSpecialInviteResponse response = await RESTApi.AcceptSpecialInvite(roomId, specialInviteId);
-                        if (!response.IsAccepted)
+                        RESTApi.ValidateSpecialInviteResponse response = await RESTApi.ValidateSpecialInvite(roomId, specialInviteId);
+                        if (!response.Valid)
                         {
                             GoToInvalidInviteError();
                             return;
                         }
-                        // On the invite path roomHash was null until now; the accepted invite
-                        // supplies it.
-                        roomHash = response.RoomHash;
                     }
-
-                    // A room the user cannot join falls through to the authorization query, which
-                    // decides between verification and the private-room error.
-                    canJoinRoom = GraphQL.GraphQLClient_CanJoinRoom(roomHash);
-                    if (canJoinRoom)
-                    {
-                        authRoomViewPtr = GraphQL.GraphQLClient_AuthenticatedRoomView(roomHash);
-                    }
-                    else
-                    {
-                        var roomAuth = await RESTApi.GetRoomAuthorization(roomHash);
-                        roomAuthResponse = roomAuth;
-                    }
-                }
-                else if (!joinWithInvite)
-                {
-                    // Only a link without an invite asks for the public room view; invite guests
-                    // go to guest login by ids.
-                    unauthRoomView = GraphQL.GraphQLClient_UnauthenticatedRoomView(roomHash);
-                }
-
-                // Wait until the permissions have been updated before navigating to the lobby.
-                permissionsTask.Wait();
-
-                // Awaiting the DispatcherOperation waits until the UI callback has run.
-                await Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
-                {
-                    LoginContainer loginContainer = null;
 
                     if (isLoggedIn)
                     {
-                        if (canJoinRoom)
-                        {
-                            // Join permission with no room view is treated as a deleted room.
-                            if (authRoomViewPtr != IntPtr.Zero)
-                            {
-                                CustomCommands.TryExecute(CustomCommands.EnterLobby, Room.RoomFromPtr(authRoomViewPtr), Application.Current.MainWindow);
-                            }
-                            else
-                            {
-                                CustomCommands.TryExecute(CustomCommands.GoToAuthError,
-                                                          new CustomCommands.GoToAuthErrorArgs("Room Deleted",
-                                                                                               "This room was already deleted and cannot be accessed."));
-                            }
-                        }
-                        else if (roomAuthResponse != null && roomAuthResponse.IsMFAProtected && !roomAuthResponse.DidUserSignInWithOrgSSO)
-                        {
-                            // Verification only applies when the sign-in was not company SSO.
-                            // Accounts with verification set up enter a code, and the rest are
-                            // sent to setup.
-                            if (roomAuthResponse.IsAccountAuthVerified)
-                            {
-                                CustomCommands.TryExecute(CustomCommands.GoToRoomMFACode, roomHash, Application.Current.MainWindow);
-                            }
-                            else
-                            {
-                                CustomCommands.TryExecute(CustomCommands.GoToSetupMFA, null, Application.Current.MainWindow);
-                            }
-                        }
-                        else
-                        {
-                            // Also reached when the authorization query returned null.
-                            CustomCommands.TryExecute(CustomCommands.GoToAuthError, new CustomCommands.GoToAuthErrorArgs("Private Room", "You don't have access to this private room. Please contact the room owner and ask for an invite."));
-                        }
-                    }
-                    else
-                    {
-                        // Only the signed-out branch builds a container. On signed-in paths it
-                        // stays null, and GoToUIElem below still runs with null.
-                        loginContainer = new LoginContainer();
-
                         if (joinWithInvite)
                         {
-                            loginContainer.View = new GuestLogin(specialInviteId, roomId);
+                            RESTApi.AcceptSpecialInviteResponse response = await RESTApi.AcceptSpecialInvite(roomId, specialInviteId);
+                            if (!response.IsAccepted)
+                            {
+                                GoToInvalidInviteError();
+                                return;
+                            }
+                            // On the invite path roomHash was null until now; the accepted invite
+                            // supplies it.
+                            roomHash = response.RoomHash;
                         }
-                        else if (unauthRoomView)
+
+                        // A room the user cannot join falls through to the authorization query, which
+                        // decides between verification and the private-room error.
+                        canJoinRoom = GraphQL.GraphQLClient_CanJoinRoom(roomHash);
+                        if (canJoinRoom)
                         {
-                            loginContainer.View = new GuestLogin(roomHash);
+                            authRoomViewPtr = GraphQL.GraphQLClient_AuthenticatedRoomView(roomHash);
                         }
                         else
                         {
-                            // A room with no public view needs a full sign-in with the invited
-                            // email, so the hash is kept for after sign-in.
-                            loginContainer.View = new PreLogin
-                            {
-                                PreLoginInfo =
-                                {
-                                    Description = "You must use the email address on your invitation.",
-                                    RoomHash = roomHash
-                                }
-                            };
+                            var roomAuth = await RESTApi.GetRoomAuthorization(roomHash);
+                            roomAuthResponse = roomAuth;
                         }
                     }
+                    else if (!joinWithInvite)
+                    {
+                        // Only a link without an invite asks for the public room view; invite guests
+                        // go to guest login by ids.
+                        unauthRoomView = GraphQL.GraphQLClient_UnauthenticatedRoomView(roomHash);
+                    }
 
-                    CustomCommands.TryExecute(CustomCommands.GoToUIElem, loginContainer);
-                }));
+                    // Wait until the permissions have been updated before navigating to the lobby.
+                    permissionsTask.Wait();
+
+                    // Awaiting the DispatcherOperation waits until the UI callback has run.
+                    await Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                    {
+                        LoginContainer loginContainer = null;
+
+                        if (isLoggedIn)
+                        {
+                            if (canJoinRoom)
+                            {
+                                // Join permission with no room view is treated as a deleted room.
+                                if (authRoomViewPtr != IntPtr.Zero)
+                                {
+                                    CustomCommands.TryExecute(CustomCommands.EnterLobby, Room.RoomFromPtr(authRoomViewPtr), Application.Current.MainWindow);
+                                }
+                                else
+                                {
+                                    CustomCommands.TryExecute(CustomCommands.GoToAuthError,
+                                                              new CustomCommands.GoToAuthErrorArgs("Room Deleted",
+                                                                                                   "This room was already deleted and cannot be accessed."));
+                                }
+                            }
+                            else if (roomAuthResponse != null && roomAuthResponse.IsMFAProtected && !roomAuthResponse.DidUserSignInWithOrgSSO)
+                            {
+                                // Verification only applies when the sign-in was not company SSO.
+                                // Accounts with verification set up enter a code, and the rest are
+                                // sent to setup.
+                                if (roomAuthResponse.IsAccountAuthVerified)
+                                {
+                                    CustomCommands.TryExecute(CustomCommands.GoToRoomMFACode, roomHash, Application.Current.MainWindow);
+                                }
+                                else
+                                {
+                                    CustomCommands.TryExecute(CustomCommands.GoToSetupMFA, null, Application.Current.MainWindow);
+                                }
+                            }
+                            else
+                            {
+                                // Also reached when the authorization query returned null.
+                                CustomCommands.TryExecute(CustomCommands.GoToAuthError, new CustomCommands.GoToAuthErrorArgs("Private Room", "You don't have access to this private room. Please contact the room owner and ask for an invite."));
+                            }
+                        }
+                        else
+                        {
+                            // Only the signed-out branch builds a container. On signed-in paths it
+                            // stays null, and GoToUIElem below still runs with null.
+                            loginContainer = new LoginContainer();
+
+                            if (joinWithInvite)
+                            {
+                                loginContainer.View = new GuestLogin(specialInviteId, roomId);
+                            }
+                            else if (unauthRoomView)
+                            {
+                                loginContainer.View = new GuestLogin(roomHash);
+                            }
+                            else
+                            {
+                                // A room with no public view needs a full sign-in with the invited
+                                // email, so the hash is kept for after sign-in.
+                                loginContainer.View = new PreLogin
+                                {
+                                    PreLoginInfo =
+                                    {
+                                        Description = "You must use the email address on your invitation.",
+                                        RoomHash = roomHash
+                                    }
+                                };
+                            }
+                        }
+
+                        CustomCommands.TryExecute(CustomCommands.GoToUIElem, loginContainer);
+                    }));
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Error while trying to open room from link: " + ex.Message);
+                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                    {
+                        CustomCommands.TryExecute(CustomCommands.GoToAuthError,
+                                                  new CustomCommands.GoToAuthErrorArgs(
+                                                      "Unexpected Error",
+                                                      "An unexpected error occurred. If this issue continues, please contact support."));
+                    }));
+                }
             });
 
             thread.Start();
