@@ -73,8 +73,8 @@ namespace Fennodex.WPF
 
 			this.Closing += OnCloseButtonClick;
 
-			// The version file is read relative to the working directory when the window is built.
-			Title = "Fennodex " + System.IO.File.ReadAllText("desktop-current-version.txt");
+			// The version file is read from the application directory when the window is built.
+			Title = "Fennodex " + System.IO.File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "desktop-current-version.txt"));
 		}
 
 		/// <summary>
@@ -470,9 +470,9 @@ namespace Fennodex.WPF
 			// websocket end and GlobalQuit then run on the calling thread. If there is no
 			// Application, the UI part is skipped but both still run.
 			Application.Current?.Dispatcher.Invoke(() => {
-				// A routed command with a null target is routed from the element that has keyboard
+				// The routed command is targeted at this window so it does not depend on keyboard
 				// focus.
-				CustomCommands.Logout.Execute(null, null);
+				CustomCommands.Logout.Execute(null, this);
 				ToastPopup.Error("Session was terminated", true, 3.0d);
 			});
 			GraphQLClient_WebsocketEnd();
