@@ -95,9 +95,9 @@ namespace Fennodex.WPF.Modals
             InitializeComponent();
             // DataContext must be set before DeserializeNotes, which casts it.
             DataContext = new AboutBoxContext();
-            // The path is relative to the working directory; a missing file throws out of the
-            // constructor, and the text is shown as read, including any newline.
-            var localVersion = File.ReadAllText("desktop-current-version.txt");
+            // The path is resolved against the application's base directory; a missing file throws
+            // out of the constructor, and the text is shown as read, including any newline.
+            var localVersion = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "desktop-current-version.txt"));
             VersionInfo.Text = "Version " + localVersion;
             var notes = UpdateServiceProxy.FetchUpdateNotes(localVersion);
             if (!string.IsNullOrEmpty(notes))
