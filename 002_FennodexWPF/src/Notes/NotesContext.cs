@@ -178,6 +178,7 @@ namespace Fennodex.WPF.Notes
 				ex =>
 				{
 					Logger.Error("Error loading notes: {0}", ex);
+					this.dispatcher.BeginInvoke(new Action(() => this.ShowContentSpinner = false));
 				});
 		}
 		/// <summary>
@@ -224,6 +225,7 @@ namespace Fennodex.WPF.Notes
 					ex =>
 					{
 						Logger.Error("Error creating note: {0}", ex);
+						this.dispatcher.BeginInvoke(new Action(() => this.ShowInputSpinner = false));
 					});
 				return;
 			}
@@ -232,10 +234,9 @@ namespace Fennodex.WPF.Notes
 				this.OnNoteUpdated,
 				ex =>
 				{
-					// A failed update clears the edit state. This runs on the pool thread.
+					// A failed update keeps the edit state so it can be retried. This runs on the pool thread.
 					Logger.Error("Error updating note: {0}", ex);
-					this.ActiveNoteId = string.Empty;
-					this.ActiveNoteText = string.Empty;
+					this.dispatcher.BeginInvoke(new Action(() => this.ShowInputSpinner = false));
 				});
 
 		}
@@ -252,6 +253,7 @@ namespace Fennodex.WPF.Notes
 				ex =>
 				{
 					Logger.Error("Error deleting note: {0}", ex);
+					this.dispatcher.BeginInvoke(new Action(() => this.ShowContentSpinner = false));
 				});
 		}
 		/// <summary>
@@ -273,15 +275,15 @@ namespace Fennodex.WPF.Notes
 		}
 		/// <summary>
 		/// This handles both the local create result and live New events. The draft text is cleared
-		/// only for the current profile's own notes, so a remote note keeps the local draft, but
-		/// ActiveNoteId is always cleared.
+		/// and the edited note's id only for the current profile's own notes, so a remote note
+		/// keeps the local draft.
 		/// </summary>
 		private void OnNoteCreated(NoteEntry note)
 		{
 			this.notes.Add(new NotesWrapper(note, this.profileId));
-			this.ActiveNoteId = string.Empty;
 			if (note.profileId == this.profileId)
 			{
+				this.ActiveNoteId = string.Empty;
 				this.ActiveNoteText = string.Empty;
 			}
 			this.ShowInputSpinner = false;
@@ -304,9 +306,9 @@ namespace Fennodex.WPF.Notes
 					break;
 				}
 			}
-			this.ActiveNoteId = string.Empty;
 			if (note.profileId == this.profileId)
 			{
+				this.ActiveNoteId = string.Empty;
 				this.ActiveNoteText = string.Empty;
 			}
 			this.ShowInputSpinner = false;
