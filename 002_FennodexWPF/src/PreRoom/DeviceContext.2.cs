@@ -174,12 +174,12 @@ namespace Fennodex.WPF.PreRoom
             
             // Matching by name finds the same physical device after plugging or unplugging has
             // shifted its position or native index.
-            int newMicrophoneComboBoxIndex = microphoneList.FindIndex(c => ((c.Name == currentMicrophone.Name) && (c.Index != 0) && (c.Index != CommunicationsDeviceIndex)));
+            int newMicrophoneComboBoxIndex = microphoneList.FindIndex(c => ((c.Name == currentMicrophone.Name) && (c.Index != DefaultDeviceIndex) && (c.Index != CommunicationsDeviceIndex)));
             int newSpeakerComboBoxIndex = speakerList.FindIndex(c => ((c.Name == currentSpeaker.Name) && (c.Index != DefaultDeviceIndex) && (c.Index != CommunicationsDeviceIndex)));
 
             // Logic For handling device change in special case where user currently
             // has communication device selected.
-            if ((currentMicrophone.Index == 0) || (currentMicrophone.Index == CommunicationsDeviceIndex))
+            if ((currentMicrophone.Index == DefaultDeviceIndex) || (currentMicrophone.Index == CommunicationsDeviceIndex))
             {
                 // The Communications entry's name carries the underlying device's name, so it is
                 // matched by its fixed index instead; it stays selected when that device changes.
@@ -696,7 +696,7 @@ namespace Fennodex.WPF.PreRoom
             while (iterator(index, deviceData) != -1)
             {
                 // Remove excess null characters sent back from the native component.
-                var deviceDataString = new string(deviceData).TrimEnd('\0'); 
+                var deviceDataString = new string(deviceData).Split('\0')[0]; 
                 deviceCollection.Add(new AvailableDevice(index, deviceDataString, GUID: ""));
                 index++;
             }
@@ -718,8 +718,8 @@ namespace Fennodex.WPF.PreRoom
                 if (ignoreList == null || !ignoreList.Contains(index))
                 {
                     // Remove excess null characters sent back from the native component.
-                    var deviceDataString = new string(deviceData).TrimEnd('\0');
-                    deviceCollection.Add(new AvailableDevice(index, deviceDataString, GUID: new string(GUID).TrimEnd('\0')));
+                    var deviceDataString = new string(deviceData).Split('\0')[0];
+                    deviceCollection.Add(new AvailableDevice(index, deviceDataString, GUID: new string(GUID).Split('\0')[0]));
                 }
                 index++;
             }
@@ -761,8 +761,8 @@ namespace Fennodex.WPF.PreRoom
             if (result != -1)
             {
                 // Remove excess null characters sent back from the native component.
-                var deviceDataString = new string(deviceData).TrimEnd('\0');
-                newSpeakerList.Insert(0, new AvailableDevice(DefaultDeviceIndex, "Default: " + deviceDataString, GUID: new string(GUID).TrimEnd('\0')));
+                var deviceDataString = new string(deviceData).Split('\0')[0];
+                newSpeakerList.Insert(0, new AvailableDevice(DefaultDeviceIndex, "Default: " + deviceDataString, GUID: new string(GUID).Split('\0')[0]));
             }
             // Inserted last so the order ends up None, Default, Communications, then devices. With
             // two speakers the indexes are -1, -2, -3, 0, 1.
