@@ -48,6 +48,15 @@ namespace Fennodex.WPF.LiveRoom
 
         }
 
+        /// <summary>
+        /// Detaches from the main window, so a sidebar that has left the screen is not kept alive
+        /// by it. Root_Loaded attaches again if the sidebar comes back.
+        /// </summary>
+        private void Root_Unloaded(object sender, RoutedEventArgs e)
+        {
+            Application.Current.MainWindow.SizeChanged -= MainWindow_SizeChanged;
+        }
+
         private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             Root.Width = e.NewSize.Width / 4;

@@ -129,6 +129,23 @@ namespace Fennodex.WPF.PreRoom
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
                     async () =>
                     {
+                        try
+                        {
+                            updateRoomData.EndInvoke(ar);
+                        }
+                        catch (Exception ex)
+                        {
+                            // The room could not be authorized or joined, so the lobby is left
+                            // instead of going on with the room it was opened with.
+                            Fennodex.UI.NativeMethods.Logger.Error("Error while updating the lobby's room: " + ex.Message);
+                            RemoveOverlays(true);
+                            CustomCommands.TryExecute(CustomCommands.GoToAuthError,
+                                                      new CustomCommands.GoToAuthErrorArgs(
+                                                          "Unexpected Error",
+                                                          "An unexpected error occurred. If this issue continues, please contact support."),
+                                                      Application.Current.MainWindow);
+                            return;
+                        }
                         room.Features = await featuresTask;
                         lobbyContext.Room = room;
                         RemoveOverlays();
@@ -291,26 +308,41 @@ namespace Fennodex.WPF.PreRoom
             loadingOverlay.ResizeMode = ResizeMode.NoResize;
             loadingOverlay.ShowInTaskbar = false;
 
-            mainWindow.Closed += (object s, EventArgs e) =>
+            EventHandler onMainClosed = (object s, EventArgs e) =>
             {
                 loadingOverlay?.Close();
             };
-            mainWindow.LocationChanged += (object s, EventArgs e) =>
+            EventHandler onLocationChanged = (object s, EventArgs e) =>
             {
                 positionAndResize.Invoke();
             };
-            mainWindow.SizeChanged += (object s, SizeChangedEventArgs e) =>
+            SizeChangedEventHandler onSizeChanged = (object s, SizeChangedEventArgs e) =>
             {
                 positionAndResize.Invoke();
             };
-            mainWindow.Activated += (object s, EventArgs e) => loadingOverlay.Activate();
-            mainWindow.IsVisibleChanged += (object s, DependencyPropertyChangedEventArgs e) =>
+            EventHandler onActivated = (object s, EventArgs e) => loadingOverlay.Activate();
+            DependencyPropertyChangedEventHandler onVisibleChanged = (object s, DependencyPropertyChangedEventArgs e) =>
             {
                 loadingOverlay.Visibility = mainWindow.IsVisible ? Visibility.Visible : Visibility.Hidden;
             };
-            mainWindow.DpiChanged += (object s, DpiChangedEventArgs e) =>
+            DpiChangedEventHandler onDpiChanged = (object s, DpiChangedEventArgs e) =>
             {
                 positionAndResize.Invoke();
+            };
+            mainWindow.Closed += onMainClosed;
+            mainWindow.LocationChanged += onLocationChanged;
+            mainWindow.SizeChanged += onSizeChanged;
+            mainWindow.Activated += onActivated;
+            mainWindow.IsVisibleChanged += onVisibleChanged;
+            mainWindow.DpiChanged += onDpiChanged;
+            loadingOverlay.Closed += (object s, EventArgs e) =>
+            {
+                mainWindow.Closed -= onMainClosed;
+                mainWindow.LocationChanged -= onLocationChanged;
+                mainWindow.SizeChanged -= onSizeChanged;
+                mainWindow.Activated -= onActivated;
+                mainWindow.IsVisibleChanged -= onVisibleChanged;
+                mainWindow.DpiChanged -= onDpiChanged;
             };
 
             positionAndResize.Invoke();
