@@ -95,9 +95,10 @@ namespace Fennodex.WPF
 
                     var arguments = new List<string>();
 
-                    while (server.IsConnected)
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
                     {
-                        arguments.Add(reader.ReadLine());
+                        arguments.Add(line);
                     }
 
                     // Raised on another pool thread so the next listener opens without waiting for
@@ -114,7 +115,7 @@ namespace Fennodex.WPF
             {
                 // After every connection, whether complete or broken, a new pipe server is opened
                 // for the next launch.
-                ListenForArguments(null);
+                ThreadPool.QueueUserWorkItem(ListenForArguments);
             }
         }
 
