@@ -31,15 +31,17 @@ namespace Fennodex.WPF.Transitions {
 
         #region Animation Hooks
         /// <summary>
-        /// Calls and then clears the callback, so each StartTransition notifies its caller at most
+        /// Clears and then calls the callback, so each StartTransition notifies its caller at most
         /// once.
         /// </summary>
         private void FadeInAnimation_Completed(object sender, EventArgs e) {
             fadeInCompletedMutex.WaitOne();
-            this.fadeInCompleted?.Invoke(this, this.fadeInCompletedArgs);
+            EventHandler handler = this.fadeInCompleted;
+            EventArgs handlerArgs = this.fadeInCompletedArgs;
             this.fadeInCompleted = null;
             this.fadeInCompletedArgs = null;
             fadeInCompletedMutex.ReleaseMutex();
+            handler?.Invoke(this, handlerArgs);
         }
 
         private void SetFadeInAnimationCompletedEvent(EventHandler onFadeInCompleted, EventArgs args) {
