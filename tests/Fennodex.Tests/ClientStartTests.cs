@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.IO.Pipes;
 using System.Threading;
 using Fennodex.WPF;
 using Xunit;
@@ -26,10 +23,12 @@ namespace Fennodex.Tests
       Assert.False(options.ForceNewInstance);
     }
 
-    [Fact]
-    public void SsoCallbackAndForceNewInstanceAreFlagged()
+    [Theory]
+    [InlineData("fennodex://sso?code=42")]
+    [InlineData("fennodex://login/sso?code=42")]
+    public void SsoCallbackAndForceNewInstanceAreFlagged(string callback)
     {
-      var options = new ArgumentOptions(new[] { "fennodex://login/sso?code=42", "--force-new-instance" });
+      var options = new ArgumentOptions(new[] { callback, "--force-new-instance" });
 
       Assert.True(options.SSOLogin);
       Assert.True(options.ForceNewInstance);
@@ -53,30 +52,23 @@ namespace Fennodex.Tests
     {
       var first = new RunningInstanceHandler();
       var second = new RunningInstanceHandler();
-      // The first instance's own listener can't run under Mono: a pipe server there stays
-      // IsConnected after the client closes, so its read loop never ends. The test reads the
-      // first instance's pipe as that listener does on Windows.
-      var lines = new List<string>();
-      var listener = new Thread(() =>
+      var received = new ManualResetEventSlim();
+      ArgumentOptions options = null;
+      first.ArgumentsReceived += (sender, e) =>
       {
-        using (var server = new NamedPipeServerStream("fennodex-windows-client"))
-        using (var reader = new StreamReader(server))
-        {
-          server.WaitForConnection();
-          for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
-          {
-            lines.Add(line);
-          }
-        }
-      });
-      listener.Start();
-      Thread.Sleep(500);
+        options = e.Options;
+        received.Set();
+      };
+      first.ListenForArgumentsFromSuccessiveInstances();
+      // The listener starts on a pool thread, which may start late while other tests run.
+      Thread.Sleep(2000);
 
       Assert.True(first.IsFirstInstance);
       Assert.False(second.IsFirstInstance);
       Assert.True(second.PassArgumentsToFirstInstance(new[] { "Fennodex.WPF.exe", "fennodex://acme/rooms/h4sh" }));
-      Assert.True(listener.Join(TimeSpan.FromSeconds(10)));
-      Assert.Equal("h4sh", new ArgumentsReceivedEventArgs(lines.ToArray()).Options.OpenRoomHash);
+      // The listener reads until the second instance closes the pipe, then hands the lines on.
+      Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+      Assert.Equal("h4sh", options.OpenRoomHash);
     }
   }
 }
