@@ -133,8 +133,8 @@ namespace Fennodex.WPF.LiveRoom
 					DeckLinkDeviceMode.Output,
 					out IntPtr connectionTypes, out IntPtr connectionNames,
 					out IntPtr cfgTypes, out IntPtr cfgNames,
-					out IntPtr modeNames,
-					out IntPtr modeNums
+					out IntPtr modeNums,
+					out IntPtr modeNames
 				);
 
 				// The type and name lists pair by index, so each name list must be at least as
@@ -143,8 +143,8 @@ namespace Fennodex.WPF.LiveRoom
 				List<string> connectionTypeNames = InteropHelpers.ConvertStringList(connectionNames);
 				List<int> intCfgTypes = InteropHelpers.ConvertInt32List(cfgTypes);
 				List<string> cfgTypeNames = InteropHelpers.ConvertStringList(cfgNames);
-				List<string> modeTypeNames = InteropHelpers.ConvertStringList(modeNums);
-				List<int> modeTypeNums = InteropHelpers.ConvertInt32List(modeNames);
+				List<string> modeTypeNames = InteropHelpers.ConvertStringList(modeNames);
+				List<int> modeTypeNums = InteropHelpers.ConvertInt32List(modeNums);
 
 				DisplayModeField.Options = new ObservableCollection<NativeStreamProperty<NativeStreamDisplayMode>>();
 				for (int i = 0; i < modeTypeNums.Count; i++)
