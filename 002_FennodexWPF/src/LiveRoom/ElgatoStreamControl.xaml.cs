@@ -333,8 +333,7 @@ namespace Fennodex.WPF.LiveRoom
         }
 
         /// <summary>
-        /// Exports the selected colorspace as it is, without the preview-detected matrix used when
-        /// streaming.
+        /// Exports the selected colorspace with the preview's matrix, as the stream start saves it.
         /// </summary>
         private void ExportSettings_Click(object sender, RoutedEventArgs e)
         {
