@@ -72,29 +72,29 @@ namespace Fennodex.WPF.Dashboard
 				{
 					// The arrays start zero-filled, and the native call writes into them. TrimEnd
 					// strips the unused NUL padding.
-					char[] id = new char[1024];
-					char[] title = new char[1024];
+					char[] name = new char[1024];
 					char[] hash = new char[1024];
+					char[] id = new char[1024];
+					char[] ownerId = new char[1024];
 					char[] owner = new char[1024];
-					char[] roomSlug = new char[1024];
-					char[] createdAt = new char[1024];
-					GraphQL.GraphQLClient_GetRoomData(roomIndex, id, title, hash, owner, roomSlug, createdAt, out var shareCount, out var isProtected, out var hasAccessControlRule, out var isOwner, out var adminAccessToken);
+					char[] organizationId = new char[1024];
+					GraphQL.GraphQLClient_GetRoomData(roomIndex, name, hash, id, ownerId, owner, organizationId, out var participantCount, out var isPublic, out var isYourRoom, out var canRecord, out var canInvite);
 
 					Room newRoom = new Room(
-						new string(id).TrimEnd((char)0),
-						new string(title).TrimEnd((char)0),
+						new string(name).TrimEnd((char)0),
 						new string(hash).TrimEnd((char)0),
+						new string(id).TrimEnd((char)0),
+						new string(ownerId).TrimEnd((char)0),
 						new string(owner).TrimEnd((char)0),
-						new string(roomSlug).TrimEnd((char)0),
-						new string(createdAt).TrimEnd((char)0),
-						shareCount,
-						isProtected,
-						adminAccessToken,
-						hasAccessControlRule,
-						hasAccessControlRule)
+						new string(organizationId).TrimEnd((char)0),
+						participantCount,
+						isPublic,
+						canInvite,
+						isYourRoom,
+						isYourRoom)
 					{
-						IsYourRoom = hasAccessControlRule,
-						CanRecord = isOwner
+						IsYourRoom = isYourRoom,
+						CanRecord = canRecord
 					};
 					CustomCommands.TryExecute(CustomCommands.EnterLobby, newRoom);
 				}

@@ -122,8 +122,8 @@ namespace Fennodex.WPF.Dashboard
             for (int ix = 0; ix < roomCount; ++ix)
             {
                 char[] name = new char[1024];
-                char[] displayName = new char[1024];
                 char[] hash = new char[1024];
+                char[] id = new char[1024];
                 char[] ownerId = new char[1024];
                 char[] owner = new char[1024];
                 char[] orgId = new char[1024];
@@ -134,18 +134,18 @@ namespace Fennodex.WPF.Dashboard
                 bool canRecord;
                 bool canInvite;
 
-                GraphQL.GraphQLClient_GetRoomData(ix, name, displayName, hash, ownerId, owner, orgId, out participantCount, out isPublic, out isYourRoom, out canRecord, out canInvite);
+                GraphQL.GraphQLClient_GetRoomData(ix, name, hash, id, ownerId, owner, orgId, out participantCount, out isPublic, out isYourRoom, out canRecord, out canInvite);
 
-                string hashStr = new string(hash).TrimEnd('\0');
+                string roomId = new string(id).TrimEnd('\0');
 
                 // NOTE: determined as an interim solution to not updating the room permissions in this project
-                canInvite = RESTApi.HasPermissionForRoom(RESTApi.Permission.RoomInviteCreate, hashStr);
+                canInvite = RESTApi.HasPermissionForRoom(RESTApi.Permission.RoomInviteCreate, roomId);
 
                 Room managedRoom = new Room
                 (
                     new string(name).TrimEnd('\0'),
-                    new string(displayName).TrimEnd('\0'),
-                    hashStr,
+                    new string(hash).TrimEnd('\0'),
+                    roomId,
                     new string(ownerId).TrimEnd('\0'),
                     new string(owner).TrimEnd('\0'),
                     new string(orgId).TrimEnd('\0'),
