@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using Fennodex.UI;
 using Fennodex.UI.NativeMethods;
-using QtDispatchInvoker = System.Windows.Threading.DispatcherObject;
+using System.Windows.Threading;
 
 namespace Fennodex.WPF.PreRoom
 {
@@ -16,9 +16,9 @@ namespace Fennodex.WPF.PreRoom
     /// </summary>
     public class DeviceContext : System.ComponentModel.INotifyPropertyChanged
     {
-        private QtDispatchInvoker parent;
+        private DispatcherObject parent;
 
-        public DeviceContext(int viewId, QtDispatchInvoker parent) {
+        public DeviceContext(int viewId, DispatcherObject parent) {
             this.parent = parent;
 
             // Enumeration and selection below depend on a successful native init, so construction

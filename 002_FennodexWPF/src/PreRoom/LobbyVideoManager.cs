@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Fennodex.WPF.Controls;
-using QtDispatchInvoker = System.Windows.Threading.DispatcherObject;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -19,7 +18,7 @@ namespace Fennodex.WPF.PreRoom
     /// </summary>
     public class LobbyVideoManager
     {   
-        public LobbyVideoManager(QtDispatchInvoker parent) {
+        public LobbyVideoManager(DispatcherObject parent) {
             this.parent = parent;
         }
 
@@ -36,7 +35,7 @@ namespace Fennodex.WPF.PreRoom
 
         public bool CamRunning { get; set; }
 
-        private QtDispatchInvoker parent;
+        private DispatcherObject parent;
         private Border controlHostWrapper;
 
         const ulong DefaultCameraIndex = 0;
