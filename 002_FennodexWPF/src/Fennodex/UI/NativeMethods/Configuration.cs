@@ -457,13 +457,13 @@ namespace Fennodex.UI.NativeMethods
                 {
                     errorInConfig = true;
                 }
-                if (Enum.TryParse(GetPropertyString(NativeStreamDeckLinkColorSpaceTransferConfigKey), out ColorSpaceTransfer transferInt))
+                if (Enum.TryParse(GetPropertyString(NativeStreamDeckLinkColorSpaceTransferConfigKey), out ColorSpaceTransfer transfer))
                 {
-                    getColorSpace.Transfer = transferInt;
+                    getColorSpace.Transfer = transfer;
                 }
-                else if (Configuration_GetPropertyInt(NativeStreamDeckLinkColorSpaceTransferConfigKey, out int transfer))
+                else if (Configuration_GetPropertyInt(NativeStreamDeckLinkColorSpaceTransferConfigKey, out int transferInt))
                 {
-                    getColorSpace.Transfer = (ColorSpaceTransfer)transfer;
+                    getColorSpace.Transfer = (ColorSpaceTransfer)transferInt;
                 }
                 else
                 {

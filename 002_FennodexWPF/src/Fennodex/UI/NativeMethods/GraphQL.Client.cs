@@ -362,7 +362,7 @@ namespace Fennodex.UI.NativeMethods
         extern public static IntPtr GraphQLClient_DeleteNoteEntry(string id, string deletedAt);
 
         [DllImport("Fennodex.GraphQLClient.dll", CallingConvention = CallingConvention.Cdecl)]
-        extern public static int GraphQLClient_WebsocketRoomNotesSubscribe(string roomId, [MarshalAs(UnmanagedType.FunctionPtr)] NoteEntryCallback chatMesssageCallback);
+        extern public static int GraphQLClient_WebsocketRoomNotesSubscribe(string roomId, [MarshalAs(UnmanagedType.FunctionPtr)] NoteEntryCallback noteEntryCallback);
 
         [DllImport("Fennodex.GraphQLCLient.dll")]
         extern public static int GraphQLClient_GraphQLErrorListSize(IntPtr instance);
@@ -437,13 +437,13 @@ namespace Fennodex.UI.NativeMethods
         /// size is zero or negative, the raw pointer is never read, an empty string is returned,
         /// and dealloc is not applied.
         /// </summary>
-        public static string CStringToManagedString(IntPtr instance, bool dealloc, Func<IntPtr, string> encoder)
+        public static string CStringToManagedString(IntPtr instance, bool dealloc, Func<IntPtr, string> decoder)
         {
             int size = GraphQLClient_CStringSize(instance);
             if (size > 0)
             {
                 IntPtr raw_ptr = GraphQLClient_CStringGetRaw(instance);
-                string stringResult = encoder(raw_ptr);
+                string stringResult = decoder(raw_ptr);
                 if (dealloc)
                 {
                     GraphQLClient_CStringDealloc(instance);
@@ -758,7 +758,7 @@ namespace Fennodex.UI.NativeMethods
             private bool hasNextPage;
             private string endCursor;
             private int subscribeId;
-            public delegate void NoteCallback(NoteEntry? message, NoteType type);
+            public delegate void NoteCallback(NoteEntry? note, NoteType type);
             private NoteCallback onNote;
             /// <summary>
             /// Kept in a field for the same reason as RoomChat.messageHandler.
@@ -792,19 +792,19 @@ namespace Fennodex.UI.NativeMethods
                 hasNextPage = GraphQLClient_NotesPageHashNextPage(page);
                 IntPtr list = GraphQLClient_NotesPageNotes(page);
                 int noteCount = GraphQLClient_NotesListSize(list);
-                List<NoteEntry> messages = new List<NoteEntry>();
+                List<NoteEntry> notes = new List<NoteEntry>();
                 for (int i = 0; i < noteCount; ++i)
                 {
                     NoteEntryStruct noteStruct = GraphQLClient_NotesListNoteAt(list, i);
-                    NoteEntry message = new NoteEntry(noteStruct);
-                    if (message.deletedAt == default)
+                    NoteEntry note = new NoteEntry(noteStruct);
+                    if (note.deletedAt == default)
                     {
-                        messages.Add(message);
+                        notes.Add(note);
                     }
                 }
 
                 GraphQLClient_NotesPageDealloc(page);
-                return messages.ToArray();
+                return notes.ToArray();
             }
 
             public NoteEntry NewNote(string content, int sessionTime = 0)
@@ -816,9 +816,9 @@ namespace Fennodex.UI.NativeMethods
                     throw new Exception("Failed to create note.");
                 }
                 // Copied into managed memory before the native instance is released.
-                NoteEntry message = new NoteEntry(GraphQLClient_NoteEntryData(noteInstance));
+                NoteEntry note = new NoteEntry(GraphQLClient_NoteEntryData(noteInstance));
                 GraphQLClient_NoteEntryDealloc(noteInstance);
-                return message;
+                return note;
             }
 
             public NoteEntry UpdateNote(string id, string content)
@@ -829,9 +829,9 @@ namespace Fennodex.UI.NativeMethods
                 {
                     throw new Exception("Failed to update note.");
                 }
-                NoteEntry message = new NoteEntry(GraphQLClient_NoteEntryData(noteInstance));
+                NoteEntry note = new NoteEntry(GraphQLClient_NoteEntryData(noteInstance));
                 GraphQLClient_NoteEntryDealloc(noteInstance);
-                return message;
+                return note;
             }
 
             public NoteEntry DeleteNote(string id)
@@ -842,9 +842,9 @@ namespace Fennodex.UI.NativeMethods
                 {
                     throw new Exception("Failed to delete note.");
                 }
-                NoteEntry message = new NoteEntry(GraphQLClient_NoteEntryData(noteInstance));
+                NoteEntry note = new NoteEntry(GraphQLClient_NoteEntryData(noteInstance));
                 GraphQLClient_NoteEntryDealloc(noteInstance);
-                return message;
+                return note;
             }
 
             public bool Subscribe(NoteCallback callback)
@@ -871,7 +871,7 @@ namespace Fennodex.UI.NativeMethods
             private void NotesHandler(IntPtr noteInstance, int type)
             {
                 NoteType eventType = NoteType.Unknown;
-                NoteEntry? message = null;
+                NoteEntry? note = null;
                 switch (type)
                 {
                     case 0:
@@ -885,10 +885,10 @@ namespace Fennodex.UI.NativeMethods
                 }
                 if (noteInstance != IntPtr.Zero && (type == 0 || type == 1))
                 {
-                    message = new NoteEntry(GraphQLClient_NoteEntryData(noteInstance));
+                    note = new NoteEntry(GraphQLClient_NoteEntryData(noteInstance));
                     GraphQLClient_NoteEntryDealloc(noteInstance);
                 }
-                onNote(message, eventType);
+                onNote(note, eventType);
             }
 
             /// <summary>

@@ -536,9 +536,9 @@ namespace Fennodex.UI.NativeMethods
                 // The count is read once before the loop. A count of zero or less leaves the list
                 // empty. Each credit pointer is fetched now and wrapped, so the list is complete
                 // when the constructor returns.
-                for (int i = RESTApi_CreditsResponseGetCreditsLength(_response), j = 0; j < i; j++)
+                for (int count = RESTApi_CreditsResponseGetCreditsLength(_response), i = 0; i < count; i++)
                 {
-                    credits.Add(new Credit(RESTApi_CreditsResponseGetCreditsAt(_response, j)) { _owner = this });
+                    credits.Add(new Credit(RESTApi_CreditsResponseGetCreditsAt(_response, i)) { _owner = this });
                 }
             }
             /// <summary>
