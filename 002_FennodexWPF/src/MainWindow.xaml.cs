@@ -503,8 +503,8 @@ namespace Fennodex.WPF
 			if (IsLoggedIn())
 			{
 				// If so, go to dashboard or room
-				var roomId = Configuration.GetPropertyString("room.Id", "");
-				var roomHash = Configuration.GetPropertyString("room.Hash", "");
+				var roomId = Configuration.GetPropertyString(Configuration.ROOM_ID_STREAM_ONLY_KEY, "");
+				var roomHash = Configuration.GetPropertyString(Configuration.ROOM_HASH_STREAM_ONLY_KEY, "");
 				
 				if (roomId == "" || roomHash == "")
 				{

@@ -355,7 +355,7 @@ public partial class DaVinciResolveStreamControl : UserControl
                     1000,
                 // Screen capture card for screenshare is not supported via this integration,
                 // that is what the native stream is for.
-                -1,
+                LiveRoomInterface.InvalidAudioCaptureId,
                 LiveRoomInterface.NativeStreamAudioChannelLayout.LayoutStereo);
         }
         else if (IntegrationContext.SelectedStreamType == DaVinciResolveIntegrationContext.StreamType.ScreenShare)
@@ -368,7 +368,7 @@ public partial class DaVinciResolveStreamControl : UserControl
                     1000,
                 // Screen capture card for screenshare is not supported via this integration,
                 // that is what the native stream is for.
-                -1,
+                LiveRoomInterface.InvalidAudioCaptureId,
                 LiveRoomInterface.NativeStreamAudioChannelLayout.LayoutStereo);
         }
     }

@@ -99,7 +99,7 @@ namespace Fennodex.WPF.LiveRoom
                                                             LiveRoomInterface.ScreenshareResolution._720p, 
                                                             ScreenshareContext.MinBitRate * 1000, 
                                                             LiveRoomInterface.GetDefaultBitRate(LiveRoomInterface.ScreenshareResolution._720p) * 1000,
-                                                            -1,
+                                                            LiveRoomInterface.InvalidAudioCaptureId,
                                                             LiveRoomInterface.NativeStreamAudioChannelLayout.LayoutStereo);
         }
 

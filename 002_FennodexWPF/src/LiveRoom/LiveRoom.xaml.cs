@@ -514,7 +514,7 @@ namespace Fennodex.WPF.LiveRoom
                             LiveRoomInterface.ScreenshareResolution._720p,
                             ScreenshareContext.MinBitRate * 1000,
                             LiveRoomInterface.GetDefaultBitRate(LiveRoomInterface.ScreenshareResolution._720p) * 1000,
-                            -1,
+                            LiveRoomInterface.InvalidAudioCaptureId,
                             LiveRoomInterface.NativeStreamAudioChannelLayout.LayoutStereo);
                         break;
 
@@ -722,7 +722,7 @@ namespace Fennodex.WPF.LiveRoom
                 
                 if (!doNotShowNotification)
                 {
-                    string ptkKey = Configuration.GetPropertyString("Device.PushToTalkKey", "");
+                    string ptkKey = Configuration.GetPropertyString(Configuration.DeviceConfiguration.PushToTalkConfigKey, "");
                     var notification = PushToTalkNotification.Show(ptkKey);
                     // Each shown notification adds its own Unloaded handler, so any that is still
                     // open closes when the room is left.

@@ -114,7 +114,7 @@ namespace Fennodex.WPF.LiveRoom
         public NativeStreamComboField<ColorSpaceRange> ColorSpaceRangeField { get; set; }
         public NativeStreamComboField<int> DeviceResolutionField { get; set; }
 
-        private double deviceFrameRate = 30.0;
+        private double deviceFrameRate = DefaultDeviceFrameRate;
         private const double DefaultDeviceFrameRate = 30.0;
         public string DeviceFrameRate
         {
@@ -296,7 +296,7 @@ namespace Fennodex.WPF.LiveRoom
             {
                 return AudioDeviceField.Selected.Value;
             }
-            return -1;
+            return InvalidAudioCaptureId;
         }
 
         public string GetSelectedMicrophoneName()

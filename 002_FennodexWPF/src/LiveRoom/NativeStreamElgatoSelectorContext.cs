@@ -390,7 +390,7 @@ namespace Fennodex.WPF.LiveRoom
         {
             // -1 means no separate audio device. It is also returned while embedded audio is used,
             // even if a microphone is selected.
-            return AudioDeviceField.Selected == null || UseVideoDeviceEmbeddedAudio ? -1 : AudioDeviceField.Selected.Value;
+            return AudioDeviceField.Selected == null || UseVideoDeviceEmbeddedAudio ? InvalidAudioCaptureId : AudioDeviceField.Selected.Value;
         }
 
         public string GetSelectedMicrophoneName()

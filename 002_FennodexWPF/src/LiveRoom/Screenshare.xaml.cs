@@ -60,10 +60,10 @@ namespace Fennodex.WPF.LiveRoom
                 {
                     // -1 means no audio source. It is also the fallback when none is selected, so
                     // an unselected source never matches the microphone index.
-                    int selectedSystemAudioSource = context.SelectedAudioSource?.Value ?? -1;
+                    int selectedSystemAudioSource = context.SelectedAudioSource?.Value ?? InvalidAudioCaptureId;
                     int webrtcAudioSource = NativeMethods.WebRTC.WebRTC_GetMicIndex();
                     // The user needs to stop using the selected microphone to capture audio (otherwise the room would have echo)
-                    if (selectedSystemAudioSource != -1 && selectedSystemAudioSource == webrtcAudioSource)
+                    if (selectedSystemAudioSource != InvalidAudioCaptureId && selectedSystemAudioSource == webrtcAudioSource)
                     {
                         // Sharing starts only if the user confirms. This branch returns without
                         // closing the popup.
@@ -106,7 +106,7 @@ namespace Fennodex.WPF.LiveRoom
                 int minBitrateInBps = ScreenshareContext.MinBitRate * 1000;
                 int maxBitrateInBps = context.BitRate * 1000;
 
-                int audioCaptureIndex = context.SelectedAudioSource?.Value ?? -1;
+                int audioCaptureIndex = context.SelectedAudioSource?.Value ?? InvalidAudioCaptureId;
                 NativeStreamAudioChannelLayout audioChannelLayout = context.SelectedAudioChannelLayout?.Value ?? NativeStreamAudioChannelLayout.LayoutStereo;
 
                 LiveRoomInterface.LiveRoom_VideoRoomScreenshare(isDesktop, contextId, framerate, resolution,

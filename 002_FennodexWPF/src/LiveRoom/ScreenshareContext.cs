@@ -142,7 +142,7 @@ namespace Fennodex.WPF.LiveRoom
             // build the audio source dropdown
             AudioSourceOptions = new ObservableCollection<NativeStreamProperty<int>>
             {
-                new NativeStreamProperty<int>(-1, "None")
+                new NativeStreamProperty<int>(LiveRoomInterface.InvalidAudioCaptureId, "None")
             };
             // The "None" entry with id -1 is always first; Reset relies on that.
             SelectedAudioSource = AudioSourceOptions.First();

@@ -113,7 +113,7 @@ namespace Fennodex.WPF.Login
                 }
                 else
                 {
-                    Configuration.Configuration_SetPropertyString("HostServer", host);
+                    Configuration.Configuration_SetPropertyString(Configuration.HOST_SERVER_CONFIG_KEY, host);
                     app.DeleteTempHostServer();
                 }
             }

@@ -116,9 +116,9 @@ namespace Fennodex.UI.NativeMethods
             var app = Application.Current as Fennodex.UI.App;
             // TempHostServer, when set, overrides the stored HostServer for this call only. It is
             // not persisted.
-            var hostName = app.TempHostServer ?? GetPropertyString("HostServer", "app.streamhost.example");
+            var hostName = app.TempHostServer ?? GetPropertyString(HOST_SERVER_CONFIG_KEY, "app.streamhost.example");
             // The port stays a string as stored. The default is "443".
-            var hostPort = GetPropertyString("HostPort", "443");
+            var hostPort = GetPropertyString(HOST_PORT_CONFIG_KEY, "443");
             // HostNameSubDomain is the text before the first dot. For example,
             // "app.streamhost.example" gives "app".
             var dotIndex = hostName.IndexOf(".");
