@@ -126,7 +126,7 @@ namespace Fennodex.UI.NativeMethods
             int s = Int64List_GetSize(listHandle);
             for (int i = 0; i < s; i++)
             {
-                Int64 element = (Int64)Int64List_GetElementAt(listHandle, i);
+                Int64 element = Int64List_GetElementAt(listHandle, i);
                 result.Add(element);
             }
 
@@ -141,7 +141,7 @@ namespace Fennodex.UI.NativeMethods
             int s = UInt64List_GetSize(listHandle);
             for (int i = 0; i < s; i++)
             {
-                UInt64 element = (UInt64)UInt64List_GetElementAt(listHandle, i);
+                UInt64 element = UInt64List_GetElementAt(listHandle, i);
                 result.Add(element);
             }
 
