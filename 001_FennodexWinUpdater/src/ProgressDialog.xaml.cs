@@ -50,8 +50,8 @@ namespace Fennodex.WinUpdater
       {
         wc.DownloadProgressChanged += WC_DownloadProgressChanged;
         wc.DownloadFileCompleted += WC_DownloadFileCompleted;
-        string installerFile = $"{UpdateServiceProxy.UpdateRoot}/{UpdateServiceProxy.InstallerFilename(App.UpdatedVersion)}";
-        wc.DownloadFileAsync(new Uri(installerFile),
+        string installerUrl = $"{UpdateServiceProxy.UpdateRoot}/{UpdateServiceProxy.InstallerFilename(App.UpdatedVersion)}";
+        wc.DownloadFileAsync(new Uri(installerUrl),
           App.InstallerPath);
       }
     }

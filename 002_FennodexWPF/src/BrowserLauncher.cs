@@ -85,7 +85,7 @@ namespace Fennodex.WPF
 
             // This path is relative to the current working directory, and ReadAllText throws if
             // the file is missing.
-            var currentClientPath = File.ReadAllText(@"desktop-current-version.txt");
+            var currentClientVersion = File.ReadAllText(@"desktop-current-version.txt");
 
             var connectionInfo = Configuration.GetConnectionInfo();
 
@@ -97,7 +97,7 @@ namespace Fennodex.WPF
             }
 
             UriBuilder builder = new UriBuilder(chatUrl);
-            builder.Query = $"display_name={displayName}&email={email}&room_name={context.Room.Name}&room_url=https://{connectionInfo.HostName}/rooms/{context.Room.Hash}&client=Desktop client {currentClientPath} | {Environment.OSVersion}";
+            builder.Query = $"display_name={displayName}&email={email}&room_name={context.Room.Name}&room_url=https://{connectionInfo.HostName}/rooms/{context.Room.Hash}&client=Desktop client {currentClientVersion} | {Environment.OSVersion}";
 
             // Chrome opens a --app window from a data: page that sizes the window and then
             // navigates. The URL is JavaScript-encoded because it sits inside a single-quoted

@@ -71,7 +71,7 @@ namespace Fennodex.WPF
 			NativeMethods.GraphQL.GraphQLClient_SetForceUpdateRequiredCallback(gqlForceUpdateCallback);
 			NativeMethods.RESTApi.SetEventCallback("WPF_ForceUpdate", NativeMethods.RESTApi.Event.ForceUpdate, restForceUpdateCallback, NativeMethods.RESTApi.EventMode.Asynchronous);
 
-			this.Closing += OnCloseButtonClick;
+			this.Closing += OnWindowClosing;
 
 			// The version file is read from the application directory when the window is built.
 			Title = "Fennodex " + System.IO.File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "desktop-current-version.txt"));
@@ -93,7 +93,7 @@ namespace Fennodex.WPF
 		}
 
 
-		private void OnCloseButtonClick(object sender, CancelEventArgs e)
+		private void OnWindowClosing(object sender, CancelEventArgs e)
 		{
 			// The close is not cancelled. The shutdown work is queued on the dispatcher and runs
 			// after this handler returns.
