@@ -122,9 +122,9 @@ namespace Fennodex.WPF.LiveRoom
 
         private static void ShowPopupInternal(StreamingContext streamingContext, ShowPopupIntegrationInput? integrationInput = null)
         {
-            var filestreamContext = new DeckLinkStreamControlContext();
+            var deckLinkContext = new DeckLinkStreamControlContext();
             var popup = new PopupWindow(false);
-            var selector = new DeckLinkStreamControl(filestreamContext);
+            var selector = new DeckLinkStreamControl(deckLinkContext);
             selector.HorizontalAlignment = HorizontalAlignment.Stretch;
             selector.VerticalAlignment = VerticalAlignment.Stretch;
 

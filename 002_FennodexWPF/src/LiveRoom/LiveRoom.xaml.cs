@@ -409,7 +409,7 @@ namespace Fennodex.WPF.LiveRoom
         {
             // Both strings are copied on the calling thread, before the queued work runs, so the
             // lambda never reads the native pointers.
-            string handleIdStr = Marshal.PtrToStringAnsi(streamID);
+            string streamIdStr = Marshal.PtrToStringAnsi(streamID);
             string nameStr = Marshal.PtrToStringAnsi(name);
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) (() =>
             {
@@ -420,7 +420,7 @@ namespace Fennodex.WPF.LiveRoom
                 // The native volume is scaled by 100 for the popup, so 0.75 becomes 75.
                 mixerContext.ParticipantVolume = currentVolume * 100;
                 mixerContext.ParticipantName = nameStr;
-                mixerContext.ParticipantStreamId = handleIdStr;
+                mixerContext.ParticipantStreamId = streamIdStr;
                 mixer = AudioMixer.ParticipantAudioMixer.ShowPopup(mixerContext, x, y);
             }));
         }

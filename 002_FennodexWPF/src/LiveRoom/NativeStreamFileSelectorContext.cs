@@ -554,10 +554,10 @@ namespace Fennodex.WPF.LiveRoom
 
             string pattern = "filename=\\\"(?<filename>.*?)\\\"";
             var re = new Regex(pattern);
-            var match = re.Matches(decodedUrl);
+            var matches = re.Matches(decodedUrl);
             // Exactly one match is required. With zero or several matches, the original undecoded
             // URL is returned. The lazy group stops at the first closing quote.
-            return match.Count == 1 ? match[0].Groups["filename"].ToString() : url;
+            return matches.Count == 1 ? matches[0].Groups["filename"].ToString() : url;
         }
     }
 }

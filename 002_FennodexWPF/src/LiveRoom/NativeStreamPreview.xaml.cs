@@ -252,8 +252,8 @@ namespace Fennodex.WPF.LiveRoom
 				FPSContainer.Visibility = Visibility.Visible;
 				// "N2" keeps two decimals in the current culture, e.g. 59.94006 becomes "59.94"
 				// and 60 becomes "60.00".
-				string centiFPS = string.Format("{0:N2}", metadata.fps);
-				FPSContainer.Value = string.Format("{0} FPS", centiFPS);
+				string fpsText = string.Format("{0:N2}", metadata.fps);
+				FPSContainer.Value = string.Format("{0} FPS", fpsText);
 
 				ShowExportFrameButton();
 
@@ -282,8 +282,8 @@ namespace Fennodex.WPF.LiveRoom
 				ResolutionContainer.Value = string.Format("{0} X {1}", metadata.width, metadata.height);
 
 				FPSContainer.Visibility = Visibility.Visible;
-				string centiFPS = string.Format("{0:N2}", metadata.fps);
-				FPSContainer.Value = string.Format("{0} FPS", centiFPS);
+				string fpsText = string.Format("{0:N2}", metadata.fps);
+				FPSContainer.Value = string.Format("{0} FPS", fpsText);
 
 				PixelFormatContainer.Visibility = Visibility.Visible;
 				PixelFormatContainer.Value = NativeStreamSelectorUtils.GetPixelFormatName(metadata.pixelFormat);
@@ -323,8 +323,8 @@ namespace Fennodex.WPF.LiveRoom
 				ResolutionContainer.Value = string.Format("{0} X {1}", metadata.width, metadata.height);
 
 				FPSContainer.Visibility = Visibility.Visible;
-				string centiFPS = string.Format("{0:N2}", metadata.fps);
-				FPSContainer.Value = string.Format("{0} FPS", centiFPS);
+				string fpsText = string.Format("{0:N2}", metadata.fps);
+				FPSContainer.Value = string.Format("{0} FPS", fpsText);
 
 				PixelFormatContainer.Visibility = Visibility.Visible;
 				PixelFormatContainer.Value = NativeStreamSelectorUtils.GetPixelFormatName(metadata.pixelFormat);

@@ -95,9 +95,9 @@ namespace Fennodex.WPF.LiveRoom
             }
 
             FrameRateOptions = new ObservableCollection<FrameRateOption>();
-            foreach (FrameRateOption res in FrameRateValues)
+            foreach (FrameRateOption frameRate in FrameRateValues)
             {
-                FrameRateOptions.Add(res);
+                FrameRateOptions.Add(frameRate);
             }
             // Defaults to the last entry, 60 fps.
             SelectedFrameRate = FrameRateOptions.Last();
