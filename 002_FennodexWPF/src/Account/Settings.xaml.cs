@@ -152,8 +152,8 @@ namespace Fennodex.WPF.Account
         private void PasswordReset_Click(object sender, RoutedEventArgs e)
         {
             // A return of 0 means success. Any other value shows the generic error.
-            int success = GraphQL.GraphQLClient_ResetPassword("", "");
-            if (success == 0)
+            int result = GraphQL.GraphQLClient_ResetPassword("", "");
+            if (result == 0)
             {
                 ToastPopup.Success("Please check your email for instructions on how to reset your password", true, 3.0);
             }
@@ -186,8 +186,8 @@ namespace Fennodex.WPF.Account
             // Display name
             if (SettingsInfo.ValidateDisplayName())
             {
-                int success = GraphQL.GraphQLClient_UpdateProfile(SettingsInfo.DisplayName);
-                if (success == 0)
+                int result = GraphQL.GraphQLClient_UpdateProfile(SettingsInfo.DisplayName);
+                if (result == 0)
                 {
                     // The menu bar is looked up by name in the parent's scope. If it is not found,
                     // only the refresh is skipped.

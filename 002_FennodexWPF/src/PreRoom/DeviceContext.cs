@@ -103,19 +103,19 @@ namespace Fennodex.WPF.PreRoom
             var oldMicrophones = parent.Dispatcher.Invoke(() => Microphones);
             var oldSpeakers = parent.Dispatcher.Invoke(() => Speakers);
 
-            var oldMicrophoneIndex = parent.Dispatcher.Invoke(() => MicrophoneComboBoxIndex);
-            var oldSpeakerIndex = parent.Dispatcher.Invoke(() => SpeakerComboBoxIndex);
+            var oldMicrophoneComboBoxIndex = parent.Dispatcher.Invoke(() => MicrophoneComboBoxIndex);
+            var oldSpeakerComboBoxIndex = parent.Dispatcher.Invoke(() => SpeakerComboBoxIndex);
 
             // Sanity check.
-            if(oldMicrophoneIndex < 0 || oldMicrophoneIndex >= oldMicrophones.Count ||
-                oldSpeakerIndex < 0 || oldSpeakerIndex >= oldSpeakers.Count) {
+            if(oldMicrophoneComboBoxIndex < 0 || oldMicrophoneComboBoxIndex >= oldMicrophones.Count ||
+                oldSpeakerComboBoxIndex < 0 || oldSpeakerComboBoxIndex >= oldSpeakers.Count) {
                 return;
             }
             
             // The range check above guarantees both old indices are valid here; otherwise nothing
             // is updated and no event is raised.
-            AvailableDevice currentMicrophone = oldMicrophones[oldMicrophoneIndex];
-            AvailableDevice currentSpeaker = oldSpeakers[oldSpeakerIndex];
+            AvailableDevice currentMicrophone = oldMicrophones[oldMicrophoneComboBoxIndex];
+            AvailableDevice currentSpeaker = oldSpeakers[oldSpeakerComboBoxIndex];
 
             // Default and Communications rows carry the Guid of the device they currently point
             // to, so the same Guid appears twice. Excluding them keeps a user who picked a

@@ -237,16 +237,16 @@ namespace Fennodex.WPF.PreRoom
 
             if (timeSignceLastTest.TotalMilliseconds > testAudioLengthMilis)
             {
-                var speakerId = DeviceContext.SpeakerIndex;
-                // The out parameter always overwrites speakerId. Only this call decides the
+                var speakerIndex = DeviceContext.SpeakerIndex;
+                // The out parameter always overwrites speakerIndex. Only this call decides the
                 // device, and a negative result skips playback.
-                var error = WebRTC.WebRTC_GetActualSpeakerIndex(out speakerId);
+                var error = WebRTC.WebRTC_GetActualSpeakerIndex(out speakerIndex);
 
-                if (testAudio != IntPtr.Zero && speakerId >= 0)
+                if (testAudio != IntPtr.Zero && speakerIndex >= 0)
                 {
                     // The returned length in milliseconds drives both the repeat guard and the
                     // button re-enable delay.
-                    this.testAudioLengthMilis = LiveRoomInterface.LiveRoom_AudioResource_Play(testAudio, speakerId);
+                    this.testAudioLengthMilis = LiveRoomInterface.LiveRoom_AudioResource_Play(testAudio, speakerIndex);
 
                     this.startTimeInitialized = true;
                     this.playStartTime = DateTime.Now;

@@ -78,13 +78,13 @@ namespace Fennodex.WPF.PreRoom
                 Task.Delay(DelayCaptureMilis).ContinueWith(delegate (Task _t) {
                     parent.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => {
 
-                        int i = WebRTC.WebRTC_GetVideoCaptureIndex();
-                        bool ret = LiveRoomInterface.LiveRoom_VideoViewStartCapture(videoViewId, i, width, height, DefaultFPS);
+                        int videoCaptureIndex = WebRTC.WebRTC_GetVideoCaptureIndex();
+                        bool ret = LiveRoomInterface.LiveRoom_VideoViewStartCapture(videoViewId, videoCaptureIndex, width, height, DefaultFPS);
                         if (!ret) {
                             controlHostWrapper.Visibility = Visibility.Hidden;
                             // With no camera selected (-1), a failed start still counts as
                             // running.
-                            CamRunning = (i == -1);
+                            CamRunning = (videoCaptureIndex == -1);
                         } else {
                             controlHostWrapper.Visibility = Visibility.Visible;
                             CamRunning = true;

@@ -28,8 +28,8 @@ namespace Fennodex.WPF.Recordings
             // it keeps the process alive until the query returns.
             var thread = new Thread(() =>
             {
-                var sessions = GraphQL.GraphQLClient_RecordingsViewQuery(roomId);
-                var sessionCount =  GraphQL.GraphQLClient_RecordingsSize(sessions);
+                var sessionsHandle = GraphQL.GraphQLClient_RecordingsViewQuery(roomId);
+                var sessionCount =  GraphQL.GraphQLClient_RecordingsSize(sessionsHandle);
                 
                 // The list is built and Sessions and RoomId are assigned on the UI thread, where
                 // their PropertyChanged notifications are raised for bindings.
@@ -37,7 +37,7 @@ namespace Fennodex.WPF.Recordings
                     var managed = new List<ManagedSessionData>();
                     for (var i = 0; i < sessionCount; i++)
                     {
-                        var item = GraphQL.GraphQLClient_GetRecordingsSession(sessions, i);
+                        var item = GraphQL.GraphQLClient_GetRecordingsSession(sessionsHandle, i);
                         var data = new ManagedSessionData(item);
                         
                         // A session whose native deletedAt pointer is non-null is built and then
@@ -53,7 +53,7 @@ namespace Fennodex.WPF.Recordings
                     
                     // This must stay after the loop, because the loop reads every row from the
                     // native list.
-                    GraphQL.GraphQLClient_RecordingsDealloc(sessions);
+                    GraphQL.GraphQLClient_RecordingsDealloc(sessionsHandle);
                 }));
             });
             thread.Start();

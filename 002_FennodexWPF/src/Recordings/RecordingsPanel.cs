@@ -21,14 +21,14 @@ namespace Fennodex.WPF.Recordings
         /// <summary>
         /// This delegate is held in a field so it outlives the native connection that calls it.
         /// </summary>
-        private NativeMethods.LiveRoomInterface.RecordingConnectionStateCallback connectionStatus;
+        private NativeMethods.LiveRoomInterface.RecordingConnectionStateCallback connectionStateCallback;
 
         public RecordingsPanel()
         {
             InitializeComponent();
 
             connectionIndex = -1;
-            connectionStatus = new NativeMethods.LiveRoomInterface.RecordingConnectionStateCallback(OnRecordingConnectionStatus);
+            connectionStateCallback = new NativeMethods.LiveRoomInterface.RecordingConnectionStateCallback(OnRecordingConnectionStatus);
         }
 
         private void RecordingsPanel_Unloaded(object sender, RoutedEventArgs e)
@@ -93,7 +93,7 @@ namespace Fennodex.WPF.Recordings
                 var stop = DateTime.Parse(session.StoppedAt);
                 var t = stop - start;
 
-                connectionIndex = NativeMethods.SDL.SDLinterface_ConnectToRecording(websocketTarget, session.RecordingId, session.DisplayName, t.TotalMilliseconds, connectionStatus);
+                connectionIndex = NativeMethods.SDL.SDLinterface_ConnectToRecording(websocketTarget, session.RecordingId, session.DisplayName, t.TotalMilliseconds, connectionStateCallback);
 
                 Chats.SessionId = session.Id;
 
