@@ -21,8 +21,8 @@ namespace Fennodex.WPF.AppleTV
 
         private void LoginButton_Click(object sender, RoutedEventArgs e)
         {
-            var INTERNAL_ERR = "Please enter a valid sign-in code";
-            var SUCCESS = "Success! Waiting for approval.";
+            var invalidCodeMessage = "Please enter a valid sign-in code";
+            var successMessage = "Success! Waiting for approval.";
 
             var input = CodeInput.Input;
             
@@ -30,7 +30,7 @@ namespace Fennodex.WPF.AppleTV
             // free on this path. The same message is shown here and for a failed sign-in.
             if (string.IsNullOrEmpty(input))
             {
-                ToastPopup.Error(INTERNAL_ERR);
+                ToastPopup.Error(invalidCodeMessage);
                 return;
             }
             
@@ -40,7 +40,7 @@ namespace Fennodex.WPF.AppleTV
             var errors = Fennodex.UI.NativeMethods.GraphQL.GraphQLClient_GraphQLErrorListSize(error);
             if (errors > 0)
             {
-                ToastPopup.Error(INTERNAL_ERR);
+                ToastPopup.Error(invalidCodeMessage);
             }
             else
             {
@@ -48,7 +48,7 @@ namespace Fennodex.WPF.AppleTV
                 // code and try again.
                 var window = Window.GetWindow(this);
                 window?.Close();
-                ToastPopup.Success(SUCCESS);
+                ToastPopup.Success(successMessage);
             }
             
             Fennodex.UI.NativeMethods.GraphQL.GraphQLClient_GraphQLErrorListDealloc(error);

@@ -211,13 +211,13 @@ namespace Fennodex.WPF.Chat
         {
             var condition = e.Parameter as ExportCondition;
             // The export is keyed by the room hash, not the room id.
-            var roomId = ChatContext.RoomHash;
+            var roomHash = ChatContext.RoomHash;
             // The export call runs on its own thread so the UI stays responsive.
             var thread = new Thread(() =>
             {
                 try
                 {
-                    string content = GraphQL.CStringToString(GraphQL.GraphQLClient_ExportChatMessages(roomId, condition.FileType, condition.StartTime, true, condition.EndTime, true), true);
+                    string content = GraphQL.CStringToString(GraphQL.GraphQLClient_ExportChatMessages(roomHash, condition.FileType, condition.StartTime, true, condition.EndTime, true), true);
                     string fileExt = "";
                     string filter = "";
 

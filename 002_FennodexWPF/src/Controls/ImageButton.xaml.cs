@@ -17,7 +17,7 @@ namespace Fennodex.WPF.Controls
 			DependencyProperty.RegisterAttached("ToolTipText", typeof(string), typeof(ImageButton), new PropertyMetadata("", ToolTipTextChangedCallback));
 
 		public static readonly DependencyProperty IsSelectedProperty =
-			DependencyProperty.RegisterAttached("IsSelected", typeof(bool), typeof(ImageButton), new PropertyMetadata(false, PropertyChangedCallback));
+			DependencyProperty.RegisterAttached("IsSelected", typeof(bool), typeof(ImageButton), new PropertyMetadata(false, IsSelectedChangedCallback));
 
 		public ImageButton()
 		{
@@ -38,7 +38,7 @@ namespace Fennodex.WPF.Controls
 		/// Assigning BaseImage.Source as a local value replaces its XAML binding, so later Source
 		/// changes no longer show through that binding.
 		/// </summary>
-		private static void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		private static void IsSelectedChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			if (d is ImageButton imageButton)
 			{

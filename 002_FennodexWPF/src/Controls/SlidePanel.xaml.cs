@@ -119,27 +119,27 @@ namespace Fennodex.WPF.Controls
             if (contentWidth <= 0)
                 return false;
 
-            // zero and open are both 0, so both directions currently animate the same values. With
-            // content 300 wide: open 0→300, close 300→0, over 250 ms.
+            // zero and closedWidth are both 0, so both directions currently animate the same values.
+            // With content 300 wide: open 0→300, close 300→0, over 250 ms.
             double zero = 0;
-            double open = zero;
-            double close = contentWidth;
+            double closedWidth = zero;
+            double openWidth = contentWidth;
 
             PropertyPath animationProperty = new PropertyPath("Width");
 
-            openLeftToRightAnimation = new DoubleAnimation(zero, close, AnimationSpanMilis);
+            openLeftToRightAnimation = new DoubleAnimation(zero, openWidth, AnimationSpanMilis);
             Storyboard.SetTarget(openLeftToRightAnimation, this);
             Storyboard.SetTargetProperty(openLeftToRightAnimation, animationProperty);
 
-            closeLeftToRightAnimation = new DoubleAnimation(close, zero, AnimationSpanMilis);
+            closeLeftToRightAnimation = new DoubleAnimation(openWidth, zero, AnimationSpanMilis);
             Storyboard.SetTarget(closeLeftToRightAnimation, this);
             Storyboard.SetTargetProperty(closeLeftToRightAnimation, animationProperty);
 
-            openRightToLeftAnimation = new DoubleAnimation(open, close, AnimationSpanMilis);
+            openRightToLeftAnimation = new DoubleAnimation(closedWidth, openWidth, AnimationSpanMilis);
             Storyboard.SetTarget(openRightToLeftAnimation, this);
             Storyboard.SetTargetProperty(openRightToLeftAnimation, animationProperty);
 
-            closeRightToLeftAnimation = new DoubleAnimation(close, open, AnimationSpanMilis);
+            closeRightToLeftAnimation = new DoubleAnimation(openWidth, closedWidth, AnimationSpanMilis);
             Storyboard.SetTarget(closeRightToLeftAnimation, this);
             Storyboard.SetTargetProperty(closeRightToLeftAnimation, animationProperty);
             return true;

@@ -40,9 +40,9 @@ namespace Fennodex.WPF.Controls
                 {
                     // The animation lasts as long as the gap since the previous change. Readings
                     // 40 ms apart give 40 ms slides. HoldEnd keeps the bar at the target width.
-                    var animationWide = new DoubleAnimation(VolumeIndicator.Width, volume * this.ActualWidth, TimeSpan.FromMilliseconds(now - lastVolumeChangeMS), FillBehavior.HoldEnd);
+                    var widthAnimation = new DoubleAnimation(VolumeIndicator.Width, volume * this.ActualWidth, TimeSpan.FromMilliseconds(now - lastVolumeChangeMS), FillBehavior.HoldEnd);
                     
-                    VolumeIndicator.BeginAnimation(Border.WidthProperty, animationWide);
+                    VolumeIndicator.BeginAnimation(Border.WidthProperty, widthAnimation);
                 }
                 lastVolumeChangeMS = now;
             }

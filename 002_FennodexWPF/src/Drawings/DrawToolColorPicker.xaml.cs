@@ -24,8 +24,8 @@ namespace Fennodex.WPF.Drawings
         public static DismissibleDialog Pick(UIElement target, Binding propertyBinding)
         {
             var dialog = new DismissibleDialog();
-            var dt = new DrawToolColorPicker(propertyBinding);
-            dialog.MainGrid.Children.Add(dt);
+            var picker = new DrawToolColorPicker(propertyBinding);
+            dialog.MainGrid.Children.Add(picker);
 
             dialog.PlacementTarget = target;
             dialog.IsOpen = true;
@@ -68,11 +68,11 @@ namespace Fennodex.WPF.Drawings
         private void ColorButton_Click(object sender, RoutedEventArgs e)
         {
             var button = sender as Button;
-            var color = (button.Background as SolidColorBrush);
-            if (color != null)
+            var brush = (button.Background as SolidColorBrush);
+            if (brush != null)
             {
                 // Named brushes are opaque. For example, Orange gives R=255, G=165, B=0, A=255.
-                var nativeColor = color.Color;
+                var nativeColor = brush.Color;
                 this.SelectedColor.R = nativeColor.R;
                 this.SelectedColor.G = nativeColor.G;
                 this.SelectedColor.B = nativeColor.B;

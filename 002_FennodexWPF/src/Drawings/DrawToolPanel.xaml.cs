@@ -40,9 +40,9 @@ namespace Fennodex.WPF.Drawings
         /// </summary>
         private void Expander_Expanded(object sender, EventArgs e)
         {
-            var expanderContext = sender as Expander;
+            var expander = sender as Expander;
             var drawToolContext = DataContext as DrawToolContext;
-            if (expanderContext == this.PencilExpander) // starting Brush
+            if (expander == this.PencilExpander) // starting Brush
             {
                 drawToolContext.SelectedShape = NativeMethods.LiveRoomInterface.ShapeType.LinePath;
 
@@ -53,7 +53,7 @@ namespace Fennodex.WPF.Drawings
                 // A null argument deselects all five shape buttons, since no shape tool is active.
                 ResetShapeButtons();
             }
-            else if (expanderContext == this.ShapesExpander) // starting Shape
+            else if (expander == this.ShapesExpander) // starting Shape
             {
                 // Reopening Shapes resumes the last shape chosen, which is kept in
                 // ComplexSelectedShape.
@@ -88,7 +88,7 @@ namespace Fennodex.WPF.Drawings
                         break;
                 }
             }
-            else if (expanderContext == this.TextExpander)
+            else if (expander == this.TextExpander)
             {
                 drawToolContext.SelectedShape = NativeMethods.LiveRoomInterface.ShapeType.Text;
 
@@ -98,7 +98,7 @@ namespace Fennodex.WPF.Drawings
 
                 ResetShapeButtons();
             }
-            else if (expanderContext == this.EraserExpander)
+            else if (expander == this.EraserExpander)
             {
                 drawToolContext.SelectedShape = NativeMethods.LiveRoomInterface.ShapeType.ErasedLinePath;
 

@@ -49,24 +49,24 @@ namespace Fennodex.WPF.Notes
         private void Download_Click(object sender, RoutedEventArgs e)
         {
             DateTimeOffset? startDate = null;
-            DatePicker startText = this.FindName("ExportStartTime") as DatePicker;
-            if (startText != null && startText.SelectedDate != null)
+            DatePicker startPicker = this.FindName("ExportStartTime") as DatePicker;
+            if (startPicker != null && startPicker.SelectedDate != null)
             {
                 // Parsed from the picker's local date string, so the offset is the machine's local
                 // offset.
-                startDate = DateTimeOffset.Parse(startText.SelectedDate.ToString());
+                startDate = DateTimeOffset.Parse(startPicker.SelectedDate.ToString());
             }
             // Cleared after reading so the next export starts with empty pickers.
-            startText.SelectedDate = null;
+            startPicker.SelectedDate = null;
 
             DateTimeOffset? endDate = null;
-            DatePicker endText = this.FindName("ExportEndTime") as DatePicker;
-            if (endText != null && endText.SelectedDate != null)
+            DatePicker endPicker = this.FindName("ExportEndTime") as DatePicker;
+            if (endPicker != null && endPicker.SelectedDate != null)
             {
                 // Extends the end date to 23:59 of the chosen day so that day is included.
-                endDate = DateTimeOffset.Parse(endText.SelectedDate.ToString()).AddHours(23).AddMinutes(59);
+                endDate = DateTimeOffset.Parse(endPicker.SelectedDate.ToString()).AddHours(23).AddMinutes(59);
             }
-            endText.SelectedDate = null;
+            endPicker.SelectedDate = null;
 
             // A missing start becomes 0, the Unix epoch. A missing end becomes the current time in
             // UTC seconds.
