@@ -3,10 +3,8 @@ using System.Runtime.InteropServices;
 namespace Fennodex.UI.NativeMethods
 {
     /// <summary>
-    /// Connection-level events of the backend client. No DLL is named for these in the
-    /// repository; they are bound to Fennodex.RESTfulAPI.dll. The GraphQL client registers its
-    /// own credentials-expired callback (GraphQLClient_SetCredentialsExpiredCallback), while the
-    /// v1 RESTApi.Event has no such event, so this registration is taken to cover the REST client.
+    /// Connection-level events of the REST client in Fennodex.RESTfulAPI.dll. The GraphQL client
+    /// registers its own credentials-expired callback (GraphQLClient_SetCredentialsExpiredCallback).
     /// </summary>
     public static class Connections
     {

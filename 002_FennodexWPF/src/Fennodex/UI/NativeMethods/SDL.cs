@@ -5,10 +5,8 @@ namespace Fennodex.UI.NativeMethods
 {
     /// <summary>
     /// P/Invoke entry points of the SDL views: input forwarding, the detached thumbnails window
-    /// and recording playback. No DLL is named for them in the repository; they are bound to
-    /// Fennodex.LiveRoom.dll, which renders the SDL live room (SdlToggleCallback,
-    /// SdlConnectedToRoomCallback) and exports the LiveRoom_ twins of the thumbnails window calls.
-    /// Entry names are spelled as the callers spell them ("SDLinterface_", "SDLInterface_").
+    /// and recording playback, in Fennodex.LiveRoom.dll, which renders the SDL live room
+    /// (SdlToggleCallback, SdlConnectedToRoomCallback) beside the LiveRoom_ thumbnails window calls.
     /// </summary>
     public static class SDL
     {

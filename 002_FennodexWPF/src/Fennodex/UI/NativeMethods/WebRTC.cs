@@ -13,8 +13,7 @@ namespace Fennodex.UI.NativeMethods
     }
 
     /// <summary>
-    /// Change codes passed to WebRTC.AudioDeviceChangeCallback. The v2 copy of the same handler
-    /// (DeviceContext.2.cs) tests 8 and 9 at this point.
+    /// Change codes passed to WebRTC.AudioDeviceChangeCallback.
     /// </summary>
     public enum WebRTCAudioDeviceChange
     {
