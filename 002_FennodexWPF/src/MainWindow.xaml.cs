@@ -436,7 +436,7 @@ namespace Fennodex.WPF
 				transition.DataContext = this.DataContext;
 				// This replaces whatever view is shown, not only a Lobby. The room is set directly
 				// rather than read from the old view.
-				var lobby = ReplaceMainChild(transition) as Lobby;
+				ReplaceMainChild(transition);
 				transition.Room = room;
 			}));
 		}

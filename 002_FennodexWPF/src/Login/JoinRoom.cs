@@ -227,8 +227,7 @@ namespace Fennodex.WPF.Login
                         }
                         else
                         {
-                            var roomAuth = await RESTApi.GetRoomAuthorization(roomHash);
-                            roomAuthResponse = roomAuth;
+                            roomAuthResponse = await RESTApi.GetRoomAuthorization(roomHash);
                         }
                     }
                     else if (!joinWithInvite)

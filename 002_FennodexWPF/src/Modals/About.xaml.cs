@@ -122,7 +122,6 @@ namespace Fennodex.WPF.Modals
         /// <returns>True if the user OKs the modal, False otherwise</returns>
         public static bool ShowPopup()
         {
-            bool retVal = false;
             PopupWindow popup = new PopupWindow(false);
             About modal = new About()
             {
@@ -142,10 +141,8 @@ namespace Fennodex.WPF.Modals
             popup.Owner = System.Windows.Application.Current.MainWindow;
             popup.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-            var res = popup.ShowDialog();
             // A null result from ShowDialog counts as false.
-            retVal = res == true;
-            return retVal;
+            return popup.ShowDialog() == true;
         }
 
         private void ActionButton_Click(object sender, RoutedEventArgs e)

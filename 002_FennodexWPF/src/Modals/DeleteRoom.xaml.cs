@@ -26,8 +26,6 @@ namespace Fennodex.WPF.Modals
         /// </summary>
         public static bool ShowPopup(string roomName, string roomId)
         {
-            bool retval = false;
-
             var popup = new PopupWindow(false);
             var message = new DeleteRoom(roomName)
             {
@@ -56,8 +54,7 @@ namespace Fennodex.WPF.Modals
             popup.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             // ShowDialog blocks until the window closes. A null result, from closing the window by
             // its frame, maps to false.
-            retval = popup.ShowDialog() == true;
-            return retval;
+            return popup.ShowDialog() == true;
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

@@ -26,8 +26,6 @@ namespace Fennodex.WPF.Modals
         /// </summary>
         public static bool ShowPopup(string title, string status, string message)
         {
-            bool retval = false;
-
             var popup = new PopupWindow(false);
             var info = new Info(status, message)
             {
@@ -53,8 +51,7 @@ namespace Fennodex.WPF.Modals
             popup.Height = 350;
             popup.Owner = Application.Current.MainWindow;
             popup.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            retval = popup.ShowDialog() == true;
-            return retval;
+            return popup.ShowDialog() == true;
         }
 
         private void ActionButton_Click(object sender, RoutedEventArgs e)
