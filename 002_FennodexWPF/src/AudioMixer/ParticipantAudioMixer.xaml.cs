@@ -49,9 +49,7 @@ namespace Fennodex.WPF.AudioMixer
         private static Point GetRelMousePosition()
         {
             Window window = System.Windows.Application.Current.MainWindow;
-            Point mousePosition = Mouse.GetPosition(window);
-
-            return new Point(mousePosition.X, mousePosition.Y);
+            return Mouse.GetPosition(window);
         }
 
         public ParticipantAudioMixer()

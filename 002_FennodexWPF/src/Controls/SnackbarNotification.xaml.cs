@@ -98,16 +98,14 @@ namespace Fennodex.WPF.Controls
             var spawnFromBelowAnimation = new DoubleAnimation(0, desiredHeight, duration);
             board.Children.Add(spawnFromBelowAnimation);
             Storyboard.SetTarget(spawnFromBelowAnimation, this);
-            PropertyPath propertyPath1 = new PropertyPath("Height");
-            Storyboard.SetTargetProperty(spawnFromBelowAnimation, propertyPath1);
+            Storyboard.SetTargetProperty(spawnFromBelowAnimation, new PropertyPath("Height"));
 
             // Height grows 0→75 while the top offset rises by 75 from startingPoint. The bottom
             // edge stays put, so the banner appears to rise from below.
             var slideUpAnimation = new DoubleAnimation(startingPoint, startingPoint - desiredHeight, duration);
             board.Children.Add(slideUpAnimation);
             Storyboard.SetTarget(slideUpAnimation, this);
-            PropertyPath propertyPath2 = new PropertyPath("VerticalOffset");
-            Storyboard.SetTargetProperty(slideUpAnimation, propertyPath2);
+            Storyboard.SetTargetProperty(slideUpAnimation, new PropertyPath("VerticalOffset"));
 
             board.Begin();
         }
