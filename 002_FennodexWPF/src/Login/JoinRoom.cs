@@ -168,6 +168,21 @@ namespace Fennodex.WPF.Login
         }
 
         /// <summary>
+        /// Posted to the dispatcher, so the background join and the lobby can both call it.
+        /// </summary>
+        internal static void GoToUnexpectedError()
+        {
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+            {
+                CustomCommands.TryExecute(CustomCommands.GoToAuthError,
+                                          new CustomCommands.GoToAuthErrorArgs(
+                                              "Unexpected Error",
+                                              "An unexpected error occurred. If this issue continues, please contact support."),
+                                          Application.Current.MainWindow);
+            }));
+        }
+
+        /// <summary>
         /// joinWithInvite needs both ids non-empty; otherwise roomHash is used. Returns true right
         /// after starting the thread, and every outcome is reported by navigation on the UI thread.
         /// </summary>
@@ -316,13 +331,7 @@ namespace Fennodex.WPF.Login
                 catch (Exception ex)
                 {
                     Logger.Error("Error while trying to open room from link: " + ex.Message);
-                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
-                    {
-                        CustomCommands.TryExecute(CustomCommands.GoToAuthError,
-                                                  new CustomCommands.GoToAuthErrorArgs(
-                                                      "Unexpected Error",
-                                                      "An unexpected error occurred. If this issue continues, please contact support."));
-                    }));
+                    GoToUnexpectedError();
                 }
             });
 

@@ -139,11 +139,7 @@ namespace Fennodex.WPF.PreRoom
                             // instead of going on with the room it was opened with.
                             Fennodex.UI.NativeMethods.Logger.Error("Error while updating the lobby's room: " + ex.Message);
                             RemoveOverlays(true);
-                            CustomCommands.TryExecute(CustomCommands.GoToAuthError,
-                                                      new CustomCommands.GoToAuthErrorArgs(
-                                                          "Unexpected Error",
-                                                          "An unexpected error occurred. If this issue continues, please contact support."),
-                                                      Application.Current.MainWindow);
+                            Login.JoinRoom.GoToUnexpectedError();
                             return;
                         }
                         room.Features = await featuresTask;
