@@ -159,10 +159,9 @@ namespace Fennodex.WPF.Chat
 
         private void DeleteChatMessage_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            // The command parameter must be a ChatMessage. Messages without an id cannot be
-            // deleted.
-            var message = (ChatMessage)e.Parameter;
-            e.CanExecute = !string.IsNullOrWhiteSpace(message.id);
+            // Only a ChatMessage parameter with an id can be deleted; WPF may ask with a null
+            // parameter before the binding resolves.
+            e.CanExecute = e.Parameter is ChatMessage message && !string.IsNullOrWhiteSpace(message.id);
         }
 
         private void DeleteChatMessage_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -466,10 +466,10 @@ namespace Fennodex.WPF.LiveRoom
 
         private void AppleTVApproveCallback(IntPtr deviceCodeId, IntPtr deviceName)
         {
+            string deviceCodeIdString = GraphQL.CStringToString(deviceCodeId, true);
+            string deviceNameString = GraphQL.CStringToString(deviceName, true);
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                string deviceCodeIdString = GraphQL.CStringToString(deviceCodeId, true);
-                string deviceNameString = GraphQL.CStringToString(deviceName, true);
                 Room room = ((LiveroomContext)DataContext).Room;
 
                 AppleTVRequestAccess.Show(deviceCodeIdString, deviceNameString);

@@ -869,9 +869,9 @@ namespace Fennodex.WPF.LiveRoom
 
         private void DeckLinkOutputCallback(IntPtr streamIDRaw)
         {
+            var streamID = Marshal.PtrToStringAnsi(streamIDRaw);
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) (() =>
             {
-                var streamID = Marshal.PtrToStringAnsi(streamIDRaw);
                 DeckLinkOutputPopup.ShowPopup(streamID);
             }));
         }
@@ -1006,11 +1006,10 @@ namespace Fennodex.WPF.LiveRoom
 
         private void AppleTVApproveCallback(IntPtr deviceCodeId, IntPtr deviceName)
         {
-
+            var deviceCodeid = GraphQL.CStringToString(deviceCodeId, true);
+            var dn = GraphQL.CStringToString(deviceName, true);
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
             {
-                var deviceCodeid = GraphQL.CStringToString(deviceCodeId, true);
-                var dn = GraphQL.CStringToString(deviceName, true);
                 var room = ((LiveroomContext)DataContext).Room;
                 AppleTVRequestAccess.Show(deviceCodeid, dn);
             }));

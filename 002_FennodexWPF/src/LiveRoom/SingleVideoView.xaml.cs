@@ -86,6 +86,14 @@ namespace Fennodex.WPF.LiveRoom
             Size controlHostSize = Fennodex.UI.App.GetElementPixelSize(ControlHostElement);
             if (controlHostSize.Width > 0 && controlHostSize.Height > 0)
             {
+                // A host built earlier is released with its native view before it is replaced.
+                if (viewId >= 0)
+                {
+                    StopCapture();
+                    LiveRoomInterface.LiveRoom_VideoViewQuit(viewId);
+                    viewId = -1;
+                }
+                host?.Dispose();
                 host = new ControlHostQt(BuildWindowCore);
                 // The native view becomes usable only after this event. Queued captures are
                 // replayed here, not at construction.
@@ -264,8 +272,8 @@ namespace Fennodex.WPF.LiveRoom
         }
 
         /// <summary>
-        /// Visible: rebuilds the host. Hidden: stops the capture and drops the host, so later
-        /// Start*Capture calls are queued until the next OnLoaded.
+        /// Visible: rebuilds the host. Hidden: stops the capture, quits the native view and drops the
+        /// host, so later Start*Capture calls are queued until the next OnLoaded.
         /// </summary>
         private void SingleVideoView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
@@ -278,6 +286,8 @@ namespace Fennodex.WPF.LiveRoom
                 StopCapture();
                 if (isLoaded)
                 {
+                    LiveRoomInterface.LiveRoom_VideoViewQuit(viewId);
+                    host.Dispose();
                     host = null;
                     isLoaded = false;
                     viewId = -1;

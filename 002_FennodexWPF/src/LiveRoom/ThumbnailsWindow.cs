@@ -122,9 +122,8 @@ namespace Fennodex.WPF.LiveRoom
 
             switch (layout) {
                 case ThumbnailsLayout.Horizontal:
-                    // The scrollbar is flagged whenever the final width differs from the requested
-                    // width.
-                    thumbnailWindow.isScrollbarVisible = targetWidth != initialSize.Width;
+                    // The scrollbar is flagged when the requested width does not fit the screen.
+                    thumbnailWindow.isScrollbarVisible = maxUsableWidth < (int) initialSize.Width;
                     thumbnailWindow.Container.BorderThickness = thumbnailWindow.isScrollbarVisible ? 
                         HorizontalScrollbarShownWindowBorder : DefaultWindowBorder;
                     break;
@@ -144,8 +143,8 @@ namespace Fennodex.WPF.LiveRoom
                 // The native renderer can only attach once the host has created its window handle,
                 // so init waits for OnLoaded.
                 SDLInterface_InitThumbnailsWindow(handle, (int) (targetWidth), (int) (targetHeight));
-                // Rendering is a static event that fires on every WPF frame. Each load of a host
-                // adds one more subscription.
+                // Rendering is a static event that fires on every WPF frame. The window removes
+                // this subscription when it unloads.
                 CompositionTarget.Rendering += CompositionTarget_Rendering;
             };
             thumbnailWindow.Show();
@@ -503,7 +502,9 @@ namespace Fennodex.WPF.LiveRoom
 
         private void ThumbnailsWindow_OnUnloaded(object sender, RoutedEventArgs e)
         {
-            // Unloading the window also tears down the native thumbnails renderer.
+            // Unloading the window also stops the frame refresh and tears down the native
+            // thumbnails renderer.
+            CompositionTarget.Rendering -= CompositionTarget_Rendering;
             LiveRoom_QuitThumbnailsWindow();
         }
 
@@ -602,7 +603,8 @@ namespace Fennodex.WPF.LiveRoom
                 Container.BorderThickness = DefaultWindowBorder;
             }
 
-            if (this.IsMouseOver)
+            // Like the enter handler, the padding is added only while it is not applied yet.
+            if (this.IsMouseOver && Toolbar.Visibility == Visibility.Hidden)
             {
                 UpdateScrollbarStatus(isScrollbarVisible);
             } 

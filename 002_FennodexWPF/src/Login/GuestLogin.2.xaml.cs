@@ -97,6 +97,14 @@ namespace Fennodex.WPF.Login
                     Task<LoginResponse> guestLoginTask = RESTApi.GuestLogin(guestEmail, guestDisplayName);
                     LoginResponse guestLoginResponse = guestLoginTask.Result;
 
+                    // A rejected guest login joins nothing, and Continue can be clicked again.
+                    if (guestLoginResponse.Status != StatusCode.Success)
+                    {
+                        guestLoginContext.Processing = false;
+                        Dispatcher.BeginInvoke(new Action(() => ToastPopup.Error(LoginResources.UnknownLoginError, true, 3)));
+                        return;
+                    }
+
                     // A non-empty room hash takes priority. Otherwise the special-invite pair is
                     // used.
                     if (!String.IsNullOrEmpty(roomHash))

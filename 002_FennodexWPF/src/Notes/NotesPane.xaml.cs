@@ -191,9 +191,9 @@ namespace Fennodex.WPF.Notes
         /// </summary>
         private void DeleteNoteEntry_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            NoteEntry noteEntry = (NoteEntry)e.Parameter;
-            // Entries without an id cannot be deleted.
-            e.CanExecute = !String.IsNullOrWhiteSpace(noteEntry.id);
+            // Entries without an id cannot be deleted, and a null parameter (the binding not yet
+            // resolved) deletes nothing.
+            e.CanExecute = e.Parameter is NoteEntry noteEntry && !String.IsNullOrWhiteSpace(noteEntry.id);
         }
         private void DeleteNoteEntry_Executed(object sender, ExecutedRoutedEventArgs e)
         {

@@ -379,6 +379,8 @@ namespace Fennodex.WPF.PreRoom
                 OnPropertyChanged("CamSelectedDisabled");
                 OnPropertyChanged("MicOrCamSelectedDisabled");
                 OnPropertyChanged("EnableInstructions");
+                OnPropertyChanged("DisabledOverlayVisible");
+                OnPropertyChanged("IsCameraPlaceholderVisible");
             }
         }
 

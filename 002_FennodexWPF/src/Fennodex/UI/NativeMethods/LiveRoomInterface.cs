@@ -1057,6 +1057,7 @@ namespace Fennodex.UI.NativeMethods
         public delegate void OpenMetadataPanelCallback(IntPtr streamId, float startXPos, float startYPos);
 
         [DllImport("Fennodex.LiveRoom.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
         public static extern bool LiveRoom_IsNativeStreamCapturing(StreamType type);
 
         [DllImport("Fennodex.LiveRoom.dll")]

@@ -52,6 +52,7 @@ namespace Fennodex.UI.NativeMethods {
 			[MarshalAs(UnmanagedType.BStr)] string roomID
 		);
 		[DllImport("FennodexBackend.dll", CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
 		private static extern bool BackendAPI_UpdatePermissionsByRoomID(
 			[MarshalAs(UnmanagedType.BStr)] string roomID
 		);
@@ -281,6 +282,7 @@ namespace Fennodex.UI.NativeMethods {
 			[return: MarshalAs(UnmanagedType.BStr)]
 			private static extern string BackendAPI_RoomAccessResponseGetRoomDisplayName(IntPtr instance);
 			[DllImport("FennodexBackend.dll", CharSet = CharSet.Unicode)]
+			[return: MarshalAs(UnmanagedType.U1)]
 			private static extern bool BackendAPI_RoomAccessResponseHasRoomFeatures(IntPtr instance);
 			[DllImport("FennodexBackend.dll", CharSet = CharSet.Unicode)]
 			private static extern IntPtr BackendAPI_RoomAccessResponseGetRoomFeatures(IntPtr instance);

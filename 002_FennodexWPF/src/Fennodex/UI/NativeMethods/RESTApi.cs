@@ -65,11 +65,8 @@ namespace Fennodex.UI.NativeMethods
         [DllImport("Fennodex.RESTfulAPI.dll", CharSet = CharSet.Unicode)]
         private static extern System.IntPtr RESTApi_FeaturesByRoomID([MarshalAs(UnmanagedType.BStr)] string roomID);
 
-        /// <summary>
-        /// This import has no MarshalAs on its return, so the bool is read with the default
-        /// four-byte marshalling.
-        /// </summary>
         [DllImport("Fennodex.RESTfulAPI.dll", CharSet = CharSet.Unicode)]
+        [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool RESTApi_UpdatePermissionsByRoomID([MarshalAs(UnmanagedType.BStr)] string roomID);
 
 
